@@ -1,0 +1,272 @@
+/*
+ * Reads an inverter's identity, software version and power class over the Spf service protocol,
+ * and sets or clears one bit of its function-flag byte. Every method resolves the Spf and Inverter
+ * instances from the container on each call and runs its protocol work inside
+ * inverter.Transaction.WithRetry, so the class keeps no connection state of its own. Connect and
+ * Disconnect each send one raw message, and EnablePf uses ReadEvuFunctionFlags and
+ * WriteEvuFunctionFlags as a read-modify-write pair. Table errors that mean the data is absent
+ * become NotSupportedException or a fallback to an older EEPROM layout.
+ */
+using System;
+using JalleRel.IO.Spf;
+using Evravan.Industrie.LightCore;
+
+namespace LANRONIX.Device.Swr1
+{
+	internal class Ia4
+	{
+		/// <summary>
+		/// These values equal the literal table and EEPROM numbers passed in the methods below.
+		/// </summary>
+		private const byte _SPF_TABLE_EOLDATA = (byte)2;
+		private const byte _SPF_TABLE_VERSIONS = (byte)7;
+		private const byte _SPF_TABLE_CONTROLS = (byte)75;
+		private const ushort _SPF_TABLE_ERRORSTATE = (ushort)1025;
+		private const ushort _SPF_EEPROM_OLDEOLDATA = (ushort)32;
+		private const ushort _SPF_EEPROM_EVU_FUNCTION_FLAGS = (ushort)765;
+		/// <summary>
+		/// Reads the single flag byte at EEPROM address 765 and casts it to the flags enum, keeping
+		/// all eight bits whether the enum names them or not.
+		/// </summary>
+		public virtual Ia4EvuFunctionFlags ReadEvuFunctionFlags()
+		{
+			Spf spf = ContainerProvider.Get().Resolve<Spf>();
+			Inverter inverter = ContainerProvider.Get().Resolve<Inverter>();
+			return inverter.Transaction.WithRetry<Ia4EvuFunctionFlags>(SpfController.Spf4000Compatible, () => (Ia4EvuFunctionFlags)spf.ReadMemory<byte>(SpfMemoryPage.EEPROM, 765));
+		}
+
+		private void WriteEvuFunctionFlags(Ia4EvuFunctionFlags flags)
+		{
+			Spf spf = ContainerProvider.Get().Resolve<Spf>();
+			Inverter inverter = ContainerProvider.Get().Resolve<Inverter>();
+			inverter.Transaction.WithRetry(SpfController.Spf4000Compatible, delegate
+			{
+				spf.WriteMemory(SpfMemoryPage.EEPROM, 765, (byte)flags);
+			});
+		}
+
+		/// <summary>
+		/// Reads the ushort at entry 1 of table 7. A device without that table gives
+		/// NotSupportedException, and any other protocol error is rethrown unchanged.
+		/// </summary>
+		public ushort ReadSoftwareVersion()
+		{
+			Spf spf = ContainerProvider.Get().Resolve<Spf>();
+			Inverter inverter = ContainerProvider.Get().Resolve<Inverter>();
+			return inverter.Transaction.WithRetry<ushort>(SpfController.Spf4000Compatible, delegate
+			{
+				try
+				{
+					return spf.ReadTable<ushort>(7, (byte)1);
+				}
+				catch (SpfDllException ex)
+				{
+					if (ex.ResultCode == SpfResultCode.TableNotExists)
+					{
+						throw new NotSupportedException();
+					}
+					throw;
+				}
+			});
+		}
+
+		/// <summary>
+		/// Takes the article number from the end-of-line record in table 2. If the device reports
+		/// that table as missing or invalid, the number comes from the older record layout at
+		/// EEPROM address 32 instead, and other errors propagate.
+		/// </summary>
+		public virtual uint ReadArticleNo()
+		{
+			Spf spf = ContainerProvider.Get().Resolve<Spf>();
+			Inverter inverter = ContainerProvider.Get().Resolve<Inverter>();
+			return inverter.Transaction.WithRetry(SpfController.Spf4000Compatible, delegate
+			{
+				try
+				{
+					return spf.ReadTable<EolData>(2, (byte)1).GetArticleNo();
+				}
+				catch (SpfDllException ex)
+				{
+					if (ex.ResultCode == SpfResultCode.TableNotExists || ex.ResultCode == SpfResultCode.InvalidTable)
+					{
+						return spf.ReadMemory<OldEolData>(SpfMemoryPage.EEPROM, 32).GetArticleNo();
+					}
+					throw;
+				}
+			});
+		}
+
+		/// <summary>
+		/// Uses the same two-layout lookup as ReadArticleNo but returns the serial number.
+		/// </summary>
+		public virtual SerialNo ReadSerialNo()
+		{
+			Spf spf = ContainerProvider.Get().Resolve<Spf>();
+			Inverter inverter = ContainerProvider.Get().Resolve<Inverter>();
+			return inverter.Transaction.WithRetry(SpfController.Spf4000Compatible, delegate
+			{
+				try
+				{
+					return spf.ReadTable<EolData>(2, (byte)1).GetSerialNo();
+				}
+				catch (SpfDllException ex)
+				{
+					if (ex.ResultCode == SpfResultCode.TableNotExists || ex.ResultCode == SpfResultCode.InvalidTable)
+					{
+						return spf.ReadMemory<OldEolData>(SpfMemoryPage.EEPROM, 32).GetSerialNo();
+					}
+					throw;
+				}
+			});
+		}
+
+		/// <summary>
+		/// Does a read-modify-write of bit 0 of the flag byte and writes the other seven bits back
+		/// as they were read. For example, a stored 0x06 becomes 0x07 on enable, and 0x07 becomes
+		/// 0x06 on disable.
+		/// </summary>
+		public virtual void EnablePf(bool enable = true)
+		{
+			Ia4EvuFunctionFlags ia4EvuFunctionFlags = ReadEvuFunctionFlags();
+			if (enable)
+			{
+				ia4EvuFunctionFlags = (Ia4EvuFunctionFlags)((byte)ia4EvuFunctionFlags | 1);
+			}
+			else
+			{
+				ia4EvuFunctionFlags = (Ia4EvuFunctionFlags)((byte)ia4EvuFunctionFlags & 0xFE);
+			}
+			WriteEvuFunctionFlags(ia4EvuFunctionFlags);
+		}
+
+		public virtual bool IsPfEnabled()
+		{
+			return ReadEvuFunctionFlags().HasFlag(Ia4EvuFunctionFlags.MvPf);
+		}
+
+		public virtual ushort ReadPowerId()
+		{
+			Spf spf = ContainerProvider.Get().Resolve<Spf>();
+			Inverter inverter = ContainerProvider.Get().Resolve<Inverter>();
+			return inverter.Transaction.WithRetry<ushort>(SpfController.Spf4000Compatible, delegate
+			{
+				try
+				{
+					ushort num = spf.ReadTable<ushort>(7, (byte)4);
+					// Zero and 0xFFFF are treated as an unset power ID, so the article number
+					// decides instead. An article number that is in neither list falls through,
+					// and the raw 0 or 65535 is returned.
+					if (num == 0 || num == ushort.MaxValue)
+					{
+						// ReadArticleNo runs its own WithRetry inside this delegate.
+						uint articleNo = ReadArticleNo();
+						switch (articleNo)
+						{
+						case 268464742u:
+						case 268464743u:
+						case 268464744u:
+						case 268464745u:
+						case 268530256u:
+						case 268530257u:
+						case 268533907u:
+						case 268533908u:
+						case 268568329u:
+						case 268568336u:
+						case 268568873u:
+						case 268568880u:
+							return 10100;
+						case 268462337u:
+						case 268462339u:
+						case 268462353u:
+						case 268462355u:
+						case 268530258u:
+						case 268530259u:
+						case 268533909u:
+						case 268533910u:
+						case 268568337u:
+						case 268568338u:
+						case 268568881u:
+						case 268568882u:
+							return 8300;
+						}
+					}
+					return num;
+				}
+				catch (SpfDllException ex)
+				{
+					if (ex.ResultCode == SpfResultCode.TableNotExists)
+					{
+						throw new NotSupportedException();
+					}
+					throw;
+				}
+			});
+		}
+
+		/// <summary>
+		/// Sends a four-byte command-3 message whose last byte is 1, while Disconnect sends the
+		/// same message with 0. Success means the first reply byte is 1, and an empty reply makes
+		/// array[0] throw IndexOutOfRangeException.
+		/// </summary>
+		public virtual bool Connect()
+		{
+			Spf spf = ContainerProvider.Get().Resolve<Spf>();
+			Inverter inverter = ContainerProvider.Get().Resolve<Inverter>();
+			return inverter.Transaction.WithRetry(SpfController.Spf4000Compatible, delegate
+			{
+				SpfMsg spfMsg = new SpfMsg(4);
+				spfMsg.Command = 3;
+				spfMsg[0] = 75;
+				spfMsg[1] = 187;
+				spfMsg[2] = 2;
+				spfMsg[3] = 1;
+				spf.TransmitMessage(spfMsg, out SpfMsg pReply);
+				byte[] array = new byte[pReply.Length];
+				pReply.CopyTo(array, 0);
+				return array[0] == 1;
+			});
+		}
+
+		public virtual bool Disconnect()
+		{
+			Spf spf = ContainerProvider.Get().Resolve<Spf>();
+			Inverter inverter = ContainerProvider.Get().Resolve<Inverter>();
+			return inverter.Transaction.WithRetry(SpfController.Spf4000Compatible, delegate
+			{
+				SpfMsg spfMsg = new SpfMsg(4);
+				spfMsg.Command = 3;
+				spfMsg[0] = 75;
+				spfMsg[1] = 187;
+				spfMsg[2] = 2;
+				spfMsg[3] = 0;
+				spf.TransmitMessage(spfMsg, out SpfMsg pReply);
+				byte[] array = new byte[pReply.Length];
+				pReply.CopyTo(array, 0);
+				return array[0] == 1;
+			});
+		}
+
+		/// <summary>
+		/// Sends command 7 with the payload 4, 1, 0, 0, and reports success only when the reply
+		/// starts with the same 4 and 1 that were sent.
+		/// </summary>
+		public virtual bool ResetErrorState()
+		{
+			Spf spf = ContainerProvider.Get().Resolve<Spf>();
+			Inverter inverter = ContainerProvider.Get().Resolve<Inverter>();
+			return inverter.Transaction.WithRetry(SpfController.Spf4000Compatible, delegate
+			{
+				SpfMsg spfMsg = new SpfMsg(4);
+				spfMsg.Command = 7;
+				spfMsg[0] = 4;
+				spfMsg[1] = 1;
+				spfMsg[2] = 0;
+				spfMsg[3] = 0;
+				spf.TransmitMessage(spfMsg, out SpfMsg pReply);
+				byte[] array = new byte[pReply.Length];
+				pReply.CopyTo(array, 0);
+				return array[0] == 4 && array[1] == 1;
+			});
+		}
+	}
+}
