@@ -2,8 +2,6 @@ using System;
 using System.Threading;
 using System.Windows.Forms;
 using JalleRel.IO.Spf;
-using JalleRel.SystemUtils;
-using LANRONIX.Data;
 using LANRONIX.Device;
 using LANRONIX.Device.Swr1;
 using LANRONIX.Tools;
@@ -77,14 +75,14 @@ namespace LANRONIX
           //
 
           // Mmi
-          if (!inverter.Login(SpfController.Mmi))
+          if (!inverter.Login(SpfController.Kb))
             throw new SpfCommunicationException("mmi: no login possible");
           working.SetWorkingProgress(25);
           mmi.DisableDisplayStatus();
           working.SetWorkingProgress(50);
 
           // Ia4
-          if (!inverter.Login(SpfController.Ia4))
+          if (!inverter.Login(SpfController.Strg))
             throw new SpfCommunicationException("ia4: no login possible");
           working.SetWorkingProgress(75);
           ia4.Disconnect();
@@ -109,7 +107,7 @@ namespace LANRONIX
             working.SetWorkingInfo(DoWorkLocalization.DoWorkTransferParamset);
             working.SetWorkingProgress(0);
 
-            if (!inverter.Login(SpfController.Avr))
+            if (!inverter.Login(SpfController.Ens))
               throw new SpfCommunicationException("avr: no login possible");
             working.SetWorkingProgress(50);
             eepromNew.WriteParameter();
@@ -210,14 +208,14 @@ namespace LANRONIX
           // Mmi
           mmi.EnableDisplayStatus();
           working.SetWorkingProgress(48);
-          inverter.Logout(SpfController.Mmi);
+          inverter.Logout(SpfController.Kb);
           working.SetWorkingProgress(60);
 
           // Ia4
           working.SetWorkingProgress(72);
           ia4.Connect();
           working.SetWorkingProgress(84);
-          inverter.Logout(SpfController.Ia4);
+          inverter.Logout(SpfController.Strg);
           working.SetWorkingProgress(96);
         }
         catch (SpfCommunicationException ioe)

@@ -22,7 +22,6 @@ using LightCore;
 using LightCore.Lifecycle;
 
 using Evravan.Industrie.LightCore;
-using ChangeReportData;
 
 namespace LANRONIX
 {

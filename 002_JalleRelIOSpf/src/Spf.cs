@@ -73,7 +73,7 @@ namespace JalleRel.IO.Spf
             // settings struct the reference points to.
             SpfResultCode result = UnsafeSpf.SetKomPort(_spfptr, UnsafeSpf.TPortTyp.eCOMport, ref settings);
 
-            if ((result != SpfResultCode.NoError))
+            if ((result != SpfResultCode.Ok))
             {
                 throw new SpfDllException(result, GetErrorString(result));
             }
@@ -91,7 +91,7 @@ namespace JalleRel.IO.Spf
             UnsafeSpf.TSettingsTCP settings = new UnsafeSpf.TSettingsTCP { Host = host, Port = port, RecTimeout = timeOut };
             SpfResultCode result = UnsafeSpf.SetKomPort(_spfptr, UnsafeSpf.TPortTyp.eTCPIPport, ref settings);
 
-            if ((result != SpfResultCode.NoError))
+            if ((result != SpfResultCode.Ok))
             {
                 throw new SpfDllException(result, GetErrorString(result));
             }
@@ -119,7 +119,7 @@ namespace JalleRel.IO.Spf
 
 			SpfResultCode eResult = UnsafeSpf.SetContrDataFormat(_spfptr, eFormat);
 
-			if ((eResult != SpfResultCode.NoError))
+			if ((eResult != SpfResultCode.Ok))
 			{
 				throw new SpfDllException(eResult, GetErrorString(eResult));
 			}
@@ -183,7 +183,7 @@ namespace JalleRel.IO.Spf
 
             SpfResultCode result = UnsafeSpf.SetBusAdr(_spfptr, eAddressType, pAdress);
 
-            if ((result != SpfResultCode.NoError))
+            if ((result != SpfResultCode.Ok))
             {
                 throw new SpfDllException(result, GetErrorString(result));
             }
@@ -198,7 +198,7 @@ namespace JalleRel.IO.Spf
         {
             SpfResultCode result = UnsafeSpf.Login(_spfptr, password);
 
-            if ((result != SpfResultCode.NoError))
+            if ((result != SpfResultCode.Ok))
             {
                 throw new SpfDllException(result, GetErrorString(result));
             }
@@ -213,7 +213,7 @@ namespace JalleRel.IO.Spf
         {
             SpfResultCode result = UnsafeSpf.AutoOnline(_spfptr, on);
 
-            if ((result != SpfResultCode.NoError))
+            if ((result != SpfResultCode.Ok))
             {
                 throw new SpfDllException(result, GetErrorString(result));
             }
@@ -227,7 +227,7 @@ namespace JalleRel.IO.Spf
         {
             SpfResultCode result = UnsafeSpf.Online(_spfptr);
 
-            if ((result != SpfResultCode.NoError))
+            if ((result != SpfResultCode.Ok))
             {
                 throw new SpfDllException(result, GetErrorString(result));
             }
@@ -241,7 +241,7 @@ namespace JalleRel.IO.Spf
         {
             SpfResultCode result = UnsafeSpf.Offline(_spfptr);
 
-            if ((result != SpfResultCode.NoError))
+            if ((result != SpfResultCode.Ok))
             {
                 throw new SpfDllException(result, GetErrorString(result));
             }
@@ -281,7 +281,7 @@ namespace JalleRel.IO.Spf
             // call, msg holds the response command, length and data.
             SpfResultCode result = UnsafeSpf.SendRecMsg(_spfptr, ref msg);
 
-            if ((result != SpfResultCode.NoError))
+            if ((result != SpfResultCode.Ok))
             {
                 throw new SpfDllException(result, GetErrorString(result));
             }
@@ -485,7 +485,7 @@ namespace JalleRel.IO.Spf
             UnsafeSpf.TspfData inMsg = UnsafeSpf.TspfData.New();
             SpfResultCode result = UnsafeSpf.RdTable(_spfptr, index, ref inMsg);
 
-            if ((result != SpfResultCode.NoError))
+            if ((result != SpfResultCode.Ok))
             {
                 throw new SpfDllException(result, GetErrorString(result));
             }
@@ -539,7 +539,7 @@ namespace JalleRel.IO.Spf
 
             SpfResultCode result = UnsafeSpf.WrTable(_spfptr, index, ref inMsg);
 
-            if ((result != SpfResultCode.NoError))
+            if ((result != SpfResultCode.Ok))
             {
                 throw new SpfDllException(result, GetErrorString(result));
             }
@@ -560,7 +560,7 @@ namespace JalleRel.IO.Spf
 
             SpfResultCode result = UnsafeSpf.RdWrTable(_spfptr, index, ref inMsg);
 
-            if ((result != SpfResultCode.NoError))
+            if ((result != SpfResultCode.Ok))
             {
                 throw new SpfDllException(result, GetErrorString(result));
             }
@@ -587,7 +587,7 @@ namespace JalleRel.IO.Spf
 
             SpfResultCode result = UnsafeSpf.WrRdTable(_spfptr, index, ref inMsg);
 
-            if ((result != SpfResultCode.NoError))
+            if ((result != SpfResultCode.Ok))
             {
                 throw new SpfDllException(result, GetErrorString(result));
             }
@@ -735,7 +735,7 @@ namespace JalleRel.IO.Spf
             // Both handles are passed. SL settings are read and then applied to the main
             // connection handle.
             SpfResultCode err = UnsafeSpf.SLAutoInit(_slptr, _spfptr);
-            if (err != SpfResultCode.NoError)
+            if (err != SpfResultCode.Ok)
             {
                 throw new SpfDllException(err, GetErrorString(err));
             }
@@ -752,7 +752,7 @@ namespace JalleRel.IO.Spf
         {
             // The enums are cast straight to the native types, so their numeric values must match.
             SpfResultCode err = UnsafeSpf.SLSaveLogin(_slptr, _spfptr, (UnsafeSpf.TWR_uc)controller, (UnsafeSpf.TWR_LoginLevel)level, address);
-            if (err != SpfResultCode.NoError)
+            if (err != SpfResultCode.Ok)
             {
                 throw new SpfDllException(err, GetErrorString(err));
             }

@@ -103,4 +103,30 @@ namespace LANRONIX.Device
             return _serialNo;
         }
     }
+
+    class SerialNoOld : SerialNo
+    {
+        private readonly string _serialNo;
+
+        /// <summary>
+        /// Takes the BCD year, then day/tour and number, each low byte first, as OldEolData gives
+        /// them, and writes them as ten digits: year, day/tour, number.
+        /// </summary>
+        public SerialNoOld(byte[] data)
+        {
+            foreach (byte b in data)
+            {
+                if ((b & 0xf) > 0x9 || (b >> 4) > 0x9)
+                {
+                    throw new InvalidSerialNoException();
+                }
+            }
+            _serialNo = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:X2}{2:X2}{1:X2}{4:X2}{3:X2}", data[0], data[1], data[2], data[3], data[4]);
+        }
+
+        public override string ToString()
+        {
+            return _serialNo;
+        }
+    }
 }

@@ -99,9 +99,9 @@ namespace LANRONIX.Device.Swr1
             var spf = ContainerProvider.Get().Resolve<Spf>();
 			var inverter = ContainerProvider.Get().Resolve<Inverter>();
 
-			return inverter.Transaction.WithRetry(SpfController.Primary, () => 
+			return inverter.Transaction.WithRetry(SpfController.Ens, () => 
             {
-                byte country_code = spf.ReadMemory<byte>(SpfMemoryPage.Primary, _SPF_EEPROM_COUNTRY_CODE);
+                byte country_code = spf.ReadMemory<byte>(SpfMemoryPage.Eeprom, _SPF_EEPROM_COUNTRY_CODE);
 
                 if (!Enum.IsDefined(typeof(AvrCountryCode), country_code))
                     return AvrCountryCode.Unknown;
@@ -113,9 +113,9 @@ namespace LANRONIX.Device.Swr1
         {
             var spf = ContainerProvider.Get().Resolve<Spf>();
 			var inverter = ContainerProvider.Get().Resolve<Inverter>();
-			return inverter.Transaction.WithRetry(SpfController.Primary, () => 
+			return inverter.Transaction.WithRetry(SpfController.Ens, () => 
             {
-            	return spf.ReadMemory<byte>(SpfMemoryPage.Primary, _SPF_EEPROM_COUNTRY_VERSION);
+            	return spf.ReadMemory<byte>(SpfMemoryPage.Eeprom, _SPF_EEPROM_COUNTRY_VERSION);
             });  
         }
 
@@ -123,9 +123,9 @@ namespace LANRONIX.Device.Swr1
         {
             var spf = ContainerProvider.Get().Resolve<Spf>();
 			var inverter = ContainerProvider.Get().Resolve<Inverter>();
-			return inverter.Transaction.WithRetry(SpfController.Primary, () => 
+			return inverter.Transaction.WithRetry(SpfController.Ens, () => 
             {
-                return (AvrMemoryLayout)spf.ReadMemory<byte>(SpfMemoryPage.Primary, _SPF_EEPROM_MEM_LAYOUT);
+                return (AvrMemoryLayout)spf.ReadMemory<byte>(SpfMemoryPage.Eeprom, _SPF_EEPROM_MEM_LAYOUT);
             });
         }
 
@@ -136,7 +136,7 @@ namespace LANRONIX.Device.Swr1
 
             var memLayout = ReadMemLayout();
 
-			return inverter.Transaction.WithRetry(SpfController.Primary, () => 
+			return inverter.Transaction.WithRetry(SpfController.Ens, () => 
             {
                 switch (memLayout)
                 {
@@ -144,7 +144,7 @@ namespace LANRONIX.Device.Swr1
                     case AvrMemoryLayout.Layout5:
                     case AvrMemoryLayout.Layout6:
 
-                        return (AvrFunctionFlags)spf.ReadMemory<ushort>(SpfMemoryPage.Primary, _SPF_EEPROM_FUNCTION_FLAGS);
+                        return (AvrFunctionFlags)spf.ReadMemory<ushort>(SpfMemoryPage.Eeprom, _SPF_EEPROM_FUNCTION_FLAGS);
 
                     default:
                         return AvrFunctionFlags.None;
@@ -156,7 +156,7 @@ namespace LANRONIX.Device.Swr1
 		{
             var spf = ContainerProvider.Get().Resolve<Spf>();
 			var inverter = ContainerProvider.Get().Resolve<Inverter>();
-            return inverter.Transaction.WithRetry(SpfController.Primary, () => spf.ReadTable<byte>( _SPF_TABLE_EEVALID ) == 1 
+            return inverter.Transaction.WithRetry(SpfController.Ens, () => spf.ReadTable<byte>( _SPF_TABLE_EEVALID ) == 1 
             );
 		}
 
@@ -164,7 +164,7 @@ namespace LANRONIX.Device.Swr1
 		{
             var spf = ContainerProvider.Get().Resolve<Spf>();
 			var inverter = ContainerProvider.Get().Resolve<Inverter>();
-			inverter.Transaction.WithRetry(SpfController.Primary, 
+			inverter.Transaction.WithRetry(SpfController.Ens, 
 				() => spf.WriteTable( _SPF_TABLE_WATCHDOG, new byte[] { 0xbb, 0xfe, 0x01 } ),
                 _ => { } //keine Exceptions durchreichen, sonst sieht man den Dialog nicht
 			);
@@ -174,7 +174,7 @@ namespace LANRONIX.Device.Swr1
 		{
             var spf = ContainerProvider.Get().Resolve<Spf>();
 			var inverter = ContainerProvider.Get().Resolve<Inverter>();
-			return inverter.Transaction.WithRetry(SpfController.Primary, 
+			return inverter.Transaction.WithRetry(SpfController.Ens, 
 				() => spf.ReadTable<EolData>( _SPF_TABLE_EOLDATA, (byte)0x01 ),
                 _ => default(EolData) //keine Exceptions durchreichen, sonst sieht man den Dialog nicht
 				);

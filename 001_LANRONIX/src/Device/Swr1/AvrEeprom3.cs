@@ -655,15 +655,15 @@ namespace LANRONIX.Device.Swr1
                         Boolean eepromIsOk = true;
                         if (j == 0)
                         {
-                            spf.WriteMemory(SpfMemoryPage.Data, 0x44, this.eeprom.SysLifetime);
-                            UInt32 result = spf.ReadMemory<UInt32>(SpfMemoryPage.Data, 0x44);
+                            spf.WriteMemory(SpfMemoryPage.Eeprom, 0x44, this.eeprom.SysLifetime);
+                            UInt32 result = spf.ReadMemory<UInt32>(SpfMemoryPage.Eeprom, 0x44);
                             if (result != this.eeprom.SysLifetime)
                                 eepromIsOk = false;
                         }
                         else if (j == 1)
                         {
-                            spf.WriteMemory(SpfMemoryPage.Data, 0x48, this.eeprom.SysWorktime);
-                            UInt32 result = spf.ReadMemory<UInt32>(SpfMemoryPage.Data, 0x48);
+                            spf.WriteMemory(SpfMemoryPage.Eeprom, 0x48, this.eeprom.SysWorktime);
+                            UInt32 result = spf.ReadMemory<UInt32>(SpfMemoryPage.Eeprom, 0x48);
                             if (result != this.eeprom.SysWorktime)
                                 eepromIsOk = false;
                         }
@@ -673,8 +673,8 @@ namespace LANRONIX.Device.Swr1
                             // last byte is handled on its own in step 20.
                             Byte[] a = new Byte[0xF];
                             Array.Copy(content, 0x1F0, a, 0, 0xF);
-                            spf.WriteMemory(SpfMemoryPage.Data, 0x1F0, a);
-                            Byte[] result = spf.ReadMemory(SpfMemoryPage.Data, 0x1F0, 0xF);
+                            spf.WriteMemory(SpfMemoryPage.Eeprom, 0x1F0, a);
+                            Byte[] result = spf.ReadMemory(SpfMemoryPage.Eeprom, 0x1F0, 0xF);
                             for (Int32 u = 0; u < 0xF; u++)
                             {
                                 if (a[u] != result[u])
@@ -689,8 +689,8 @@ namespace LANRONIX.Device.Swr1
                             {
                                 Byte[] a = new Byte[1];
                                 Array.Copy(content, 0x1FF, a, 0, 1);
-                                spf.WriteMemory(SpfMemoryPage.Data, 0x1FF, a);
-                                Byte[] result = spf.ReadMemory(SpfMemoryPage.Data, 0x1FF, 1);
+                                spf.WriteMemory(SpfMemoryPage.Eeprom, 0x1FF, a);
+                                Byte[] result = spf.ReadMemory(SpfMemoryPage.Eeprom, 0x1FF, 1);
                                 for (Int32 u = 0; u < 1; u++)
                                 {
                                     if (a[u] != result[u])
@@ -699,7 +699,7 @@ namespace LANRONIX.Device.Swr1
                             }
                             catch (SpfDllException e)
                             {
-                                if (e.ResultCode != SpfResultCode.ERROR_WRONG_SIZE)
+                                if (e.ResultCode != SpfResultCode.SpfWrongWriteDataSize)
                                     throw;
                             }
                         }
@@ -709,8 +709,8 @@ namespace LANRONIX.Device.Swr1
                             // Step j writes the row at 0xE0 + (j - 2) * 16. For example, j = 2
                             // writes 0xE0 and j = 18 writes 0x1E0.
                             Array.Copy(content, 0xE0 + (j - 2) * 0x10, a, 0, 0x10);
-                            spf.WriteMemory(SpfMemoryPage.Data, (UInt16)(0xE0 + (j - 2) * 0x10), a);
-                            Byte[] result = spf.ReadMemory(SpfMemoryPage.Data, (UInt16)(0xE0 + (j - 2) * 0x10), 0x10);
+                            spf.WriteMemory(SpfMemoryPage.Eeprom, (UInt16)(0xE0 + (j - 2) * 0x10), a);
+                            Byte[] result = spf.ReadMemory(SpfMemoryPage.Eeprom, (UInt16)(0xE0 + (j - 2) * 0x10), 0x10);
                             for (Int32 u = 0; u < a.Length; u++)
                             {
                                 if (a[u] != result[u])
@@ -732,7 +732,7 @@ namespace LANRONIX.Device.Swr1
                     {
                         switch (e.ResultCode)
                         {
-                            case SpfResultCode.ERROR_BUSY:
+                            case SpfResultCode.SpfServiceIsBusy:
                                 Thread.Sleep(100);
                                 if (i == 4)
                                     throw new SpfCommunicationException(e);
@@ -740,11 +740,11 @@ namespace LANRONIX.Device.Swr1
                             // Losing the selection or the login is repaired and the step is
                             // retried at once without a pause. Each such retry still uses up one
                             // of the 8 attempts.
-                            case SpfResultCode.ERROR_NOT_SELECTED:
-                                inverter.Select(SpfController.Avr);
+                            case SpfResultCode.ComPortNotOnline:
+                                inverter.Select(SpfController.Ens);
                                 break;
-                            case SpfResultCode.ERROR_NOT_LOGGED_IN:
-                                if (!inverter.Login(SpfController.Avr))
+                            case SpfResultCode.SpfLoginRequired:
+                                if (!inverter.Login(SpfController.Ens))
                                     throw new SpfCommunicationException("avr: no login possible");
                                 break;
                             default:
@@ -779,8 +779,8 @@ namespace LANRONIX.Device.Swr1
                         Boolean eepromIsOk = true;
                         if (j == 0)
                         {
-                            spf.WriteMemory(SpfMemoryPage.Data, 0x42, this.eeprom.SysReloadEnable);
-                            UInt16 result = spf.ReadMemory<UInt16>(SpfMemoryPage.Data, 0x42);
+                            spf.WriteMemory(SpfMemoryPage.Eeprom, 0x42, this.eeprom.SysReloadEnable);
+                            UInt16 result = spf.ReadMemory<UInt16>(SpfMemoryPage.Eeprom, 0x42);
                             if (result != this.eeprom.SysReloadEnable)
                                 eepromIsOk = false;
                         }
@@ -790,8 +790,8 @@ namespace LANRONIX.Device.Swr1
                             Array.Copy(content, 0x60 + (j - 1) * 0x20, a, 0, 0x20);
                             // The highest address used here is 0xC0, so the cast to Byte does not
                             // truncate it.
-                            spf.WriteMemory(SpfMemoryPage.Data, (Byte)(0x60 + (j - 1) * 0x20), a);
-                            Byte[] result = spf.ReadMemory(SpfMemoryPage.Data, (Byte)(0x60 + (j - 1) * 0x20), 0x20);
+                            spf.WriteMemory(SpfMemoryPage.Eeprom, (Byte)(0x60 + (j - 1) * 0x20), a);
+                            Byte[] result = spf.ReadMemory(SpfMemoryPage.Eeprom, (Byte)(0x60 + (j - 1) * 0x20), 0x20);
                             for (Int32 u = 0; u < 0x20; u++)
                             {
                                 if (a[u] != result[u])
@@ -811,16 +811,16 @@ namespace LANRONIX.Device.Swr1
                     {
                         switch (e.ResultCode)
                         {
-                            case SpfResultCode.ERROR_BUSY:
+                            case SpfResultCode.SpfServiceIsBusy:
                                 Thread.Sleep(100);
                                 if (i == 4)
                                     throw new SpfCommunicationException(e);
                                 break;
-                            case SpfResultCode.ERROR_NOT_SELECTED:
-                                inverter.Select(SpfController.Avr);
+                            case SpfResultCode.ComPortNotOnline:
+                                inverter.Select(SpfController.Ens);
                                 break;
-                            case SpfResultCode.ERROR_NOT_LOGGED_IN:
-                                if (!inverter.Login(SpfController.Avr))
+                            case SpfResultCode.SpfLoginRequired:
+                                if (!inverter.Login(SpfController.Ens))
                                     throw new SpfCommunicationException("avr: no login possible");
                                 break;
                             default:
@@ -868,8 +868,8 @@ namespace LANRONIX.Device.Swr1
             {
                 try
                 {
-                    spf.WriteMemory(SpfMemoryPage.Data, 0x40, new Byte[4] { 0, 0, 0xA5, 0x5A });
-                    Byte[] result = spf.ReadMemory(SpfMemoryPage.Data, 0x40, 0x04);
+                    spf.WriteMemory(SpfMemoryPage.Eeprom, 0x40, new Byte[4] { 0, 0, 0xA5, 0x5A });
+                    Byte[] result = spf.ReadMemory(SpfMemoryPage.Eeprom, 0x40, 0x04);
                     if (result[0] == 0 && result[1] == 0 && result[2] == 0xA5 && result[3] == 0x5A)
                         return true;
                 }
@@ -877,16 +877,16 @@ namespace LANRONIX.Device.Swr1
                 {
                     switch (e.ResultCode)
                     {
-                        case SpfResultCode.ERROR_BUSY:
+                        case SpfResultCode.SpfServiceIsBusy:
                             Thread.Sleep(100);
                             if (i == 4)
                                 throw new SpfCommunicationException(e);
                             break;
-                        case SpfResultCode.ERROR_NOT_SELECTED:
-                            inverter.Select(SpfController.Avr);
+                        case SpfResultCode.ComPortNotOnline:
+                            inverter.Select(SpfController.Ens);
                             break;
-                        case SpfResultCode.ERROR_NOT_LOGGED_IN:
-                            if (!inverter.Login(SpfController.Avr))
+                        case SpfResultCode.SpfLoginRequired:
+                            if (!inverter.Login(SpfController.Ens))
                                 throw new SpfCommunicationException("avr: no login possible");
                             break;
                         default:

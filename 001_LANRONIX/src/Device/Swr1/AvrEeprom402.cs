@@ -600,7 +600,7 @@ namespace LANRONIX.Device.Swr1
 					{
 						switch (e.ResultCode)
 						{
-							case SpfResultCode.AVR_TIMEOUT:
+							case SpfResultCode.NoAnswer:
 								Thread.Sleep(100);
 								if (retry == 4)
 								{
@@ -609,11 +609,11 @@ namespace LANRONIX.Device.Swr1
 								break;
 							// Selecting or logging in to the AVR does not throw. It retries the
 							// same pass, which also uses up one of the eight attempts.
-							case SpfResultCode.No_Controller_Selected:
-								inverter.Select(SpfController.Avr);
+							case SpfResultCode.ComPortNotOnline:
+								inverter.Select(SpfController.Ens);
 								break;
-							case SpfResultCode.PermissionDenied:
-								if (!inverter.Login(SpfController.Avr))
+							case SpfResultCode.SpfLoginRequired:
+								if (!inverter.Login(SpfController.Ens))
 								{
 									throw new SpfCommunicationException("avr: no login possible");
 								}
@@ -1151,18 +1151,18 @@ namespace LANRONIX.Device.Swr1
 					{
 						switch (e.ResultCode)
 						{
-							case SpfResultCode.AVR_TIMEOUT:
+							case SpfResultCode.NoAnswer:
 								Thread.Sleep(100);
 								if (retry == 4)
 								{
 									throw new SpfCommunicationException(e);
 								}
 								break;
-							case SpfResultCode.No_Controller_Selected:
-								inverter.Select(SpfController.Avr);
+							case SpfResultCode.ComPortNotOnline:
+								inverter.Select(SpfController.Ens);
 								break;
-							case SpfResultCode.PermissionDenied:
-								if (!inverter.Login(SpfController.Avr))
+							case SpfResultCode.SpfLoginRequired:
+								if (!inverter.Login(SpfController.Ens))
 								{
 									throw new SpfCommunicationException("avr: no login possible");
 								}

@@ -530,9 +530,9 @@ namespace LANRONIX.Device.Swr1
 
                         if (i == 0)
                         {
-                            spf.WriteMemory(SpfMemoryPage.EEPROM, 0x0042, eeprom.SysReloadEnable);
+                            spf.WriteMemory(SpfMemoryPage.Eeprom, 0x0042, eeprom.SysReloadEnable);
 
-                            var tmp = spf.ReadMemory<UInt16>(SpfMemoryPage.EEPROM, 0x0042);
+                            var tmp = spf.ReadMemory<UInt16>(SpfMemoryPage.Eeprom, 0x0042);
                             if (tmp != eeprom.SysReloadEnable)
                             {
                                 validate = false;
@@ -543,9 +543,9 @@ namespace LANRONIX.Device.Swr1
                             var data = new Byte[32];
                             Array.Copy(bytes, 0x60 + ((i - 1) * 32), data, 0, 32);
 
-                            spf.WriteMemory(SpfMemoryPage.EEPROM, (UInt16)(0x60 + ((i - 1) * 32)), data);
+                            spf.WriteMemory(SpfMemoryPage.Eeprom, (UInt16)(0x60 + ((i - 1) * 32)), data);
 
-                            var tmp = spf.ReadMemory(SpfMemoryPage.EEPROM, (UInt16)(0x60 + ((i - 1) * 32)), 32);
+                            var tmp = spf.ReadMemory(SpfMemoryPage.Eeprom, (UInt16)(0x60 + ((i - 1) * 32)), 32);
                             for (int n = 0; n < 32; n++)
                             {
                                 if (data[n] != tmp[n])
@@ -571,7 +571,7 @@ namespace LANRONIX.Device.Swr1
                     {
                         switch (ex.ResultCode)
                         {
-                            case SpfResultCode.BUSY:
+                            case SpfResultCode.SpfServiceIsBusy:
                                 System.Threading.Thread.Sleep(100);
                                 if (j == 4)
                                 {
@@ -580,11 +580,11 @@ namespace LANRONIX.Device.Swr1
                                 break;
                             // Reselect or log in and then try again; these attempts count toward
                             // the eight and do not wait.
-                            case SpfResultCode.NO_CONTROLLER:
-                                inverter.Select(SpfController.Avr);
+                            case SpfResultCode.ComPortNotOnline:
+                                inverter.Select(SpfController.Ens);
                                 break;
-                            case SpfResultCode.PERMISSION_MISSING:
-                                if (!inverter.Login(SpfController.Avr))
+                            case SpfResultCode.SpfLoginRequired:
+                                if (!inverter.Login(SpfController.Ens))
                                     throw new SpfCommunicationException("avr: no login possible");
                                 break;
                             default:

@@ -550,9 +550,9 @@ namespace LANRONIX.Device.Swr1
                         bool is_ok = true;
                         if (block_num == 0)
                         {
-							spf.WriteMemory(SpfMemoryPage.Primary, 0x42, eeprom.SysReloadEnable);
+							spf.WriteMemory(SpfMemoryPage.Eeprom, 0x42, eeprom.SysReloadEnable);
 
-							ushort sys_reload_enable = spf.ReadMemory<ushort>(SpfMemoryPage.Primary, 0x42);
+							ushort sys_reload_enable = spf.ReadMemory<ushort>(SpfMemoryPage.Eeprom, 0x42);
 
                             if (sys_reload_enable != eeprom.SysReloadEnable)
                                 is_ok = false;
@@ -563,9 +563,9 @@ namespace LANRONIX.Device.Swr1
 
                             Array.Copy(block, 96 + ((block_num - 1) * 32), write_block, 0, 32);
 
-							spf.WriteMemory(SpfMemoryPage.Primary, (byte)(96 + (block_num - 1) * 32), write_block);
+							spf.WriteMemory(SpfMemoryPage.Eeprom, (byte)(96 + (block_num - 1) * 32), write_block);
 
-							byte[] read_block = spf.ReadMemory(SpfMemoryPage.Primary, (byte)(96 + (block_num - 1) * 32), 32);
+							byte[] read_block = spf.ReadMemory(SpfMemoryPage.Eeprom, (byte)(96 + (block_num - 1) * 32), 32);
 
                             for (int byte_num = 0; byte_num < 32; ++byte_num)
                             {
@@ -586,18 +586,18 @@ namespace LANRONIX.Device.Swr1
                     catch (SpfDllException ex)
                     {
 						switch ( ex.ResultCode ) {
-							case SpfResultCode.SPF_ERR_GENERIC_ERROR: {	
+							case SpfResultCode.Undefined: {	
 								System.Threading.Thread.Sleep(100);
                                 if (retry_cnt == 4)
                                     throw new SpfCommunicationException(ex);
 							}
 							break;
-						case SpfResultCode.SPF_ERR_NOCONNECT: {
-								inverter.Select(SpfController.Primary);
+						case SpfResultCode.ComPortNotOnline: {
+								inverter.Select(SpfController.Ens);
 							}
 							break;
-						case SpfResultCode.SPF_ERR_MODE: {
-                                if (!inverter.Login(SpfController.Primary))
+						case SpfResultCode.SpfLoginRequired: {
+                                if (!inverter.Login(SpfController.Ens))
                                     throw new SpfCommunicationException("avr: no login possible");
 							}
 							break;

@@ -32,26 +32,26 @@ namespace LANRONIX.Device.Swr1
                     {
                         if (i < 15)
                         {
-                            var tmp = spf.ReadMemory(SpfMemoryPage.EEPROM, (UInt16)(i * 32), 32);
+                            var tmp = spf.ReadMemory(SpfMemoryPage.Eeprom, (UInt16)(i * 32), 32);
                             tmp.CopyTo(eeprom, (i * 32));
                         }
                         else if (i == 15)
                         {
-                            var tmp = spf.ReadMemory(SpfMemoryPage.EEPROM, (UInt16)(480), 31);
+                            var tmp = spf.ReadMemory(SpfMemoryPage.Eeprom, (UInt16)(480), 31);
                             tmp.CopyTo(eeprom, (i * 32));
                         }
                         else if (i == 16)
                         {
                             try
                             {
-                                var tmp = spf.ReadMemory(SpfMemoryPage.EEPROM, (UInt16)(511), 1);
+                                var tmp = spf.ReadMemory(SpfMemoryPage.Eeprom, (UInt16)(511), 1);
                                 tmp.CopyTo(eeprom, (511));
                             }
                             catch (SpfDllException ex)
                             {
                                 // If the device has no byte 511, it is set to zero instead of
                                 // failing the read.
-                                if (ex.ResultCode == SpfResultCode.ADDRESS_INVALID)
+                                if (ex.ResultCode == SpfResultCode.SpfAddressNotAccessible)
                                 {
                                     eeprom[511] = (byte)0;
                                 }
@@ -66,8 +66,8 @@ namespace LANRONIX.Device.Swr1
                     {
                         switch (ex.ResultCode)
                         {
-                            case SpfResultCode.BUSY:
-                            case SpfResultCode.NO_ANSWER:
+                            case SpfResultCode.SpfServiceIsBusy:
+                            case SpfResultCode.NoAnswer:
                                 System.Threading.Thread.Sleep(100);
                                 if (j == 4)
                                 {
@@ -77,11 +77,11 @@ namespace LANRONIX.Device.Swr1
                             // Reselect and login attempts also use up the five tries, so repeated
                             // loss of the controller ends the loop without an exception and leaves
                             // that block zero-filled.
-                            case SpfResultCode.NO_CONTROLLER:
-                                inverter.Select(SpfController.Avr);
+                            case SpfResultCode.ComPortNotOnline:
+                                inverter.Select(SpfController.Ens);
                                 break;
-                            case SpfResultCode.PERMISSION_MISSING:
-                                if (!inverter.Login(SpfController.Avr))
+                            case SpfResultCode.SpfLoginRequired:
+                                if (!inverter.Login(SpfController.Ens))
                                     throw new SpfCommunicationException("avr: no login possible");
                                 break;
                             default:
@@ -111,26 +111,26 @@ namespace LANRONIX.Device.Swr1
                 {
                     try
                     {
-                        var tmp = spf.ReadMemory(SpfMemoryPage.EEPROM, (UInt16)(i * 32), 32);
+                        var tmp = spf.ReadMemory(SpfMemoryPage.Eeprom, (UInt16)(i * 32), 32);
                         tmp.CopyTo(eeprom, (i * 32));
                     }
                     catch (SpfDllException ex)
                     {
                         switch (ex.ResultCode)
                         {
-                            case SpfResultCode.BUSY:
-                            case SpfResultCode.NO_ANSWER:
+                            case SpfResultCode.SpfServiceIsBusy:
+                            case SpfResultCode.NoAnswer:
                                 System.Threading.Thread.Sleep(100);
                                 if (j == 4)
                                 {
                                     throw new SpfCommunicationException(ex);
                                 }
                                 break;
-                            case SpfResultCode.NO_CONTROLLER:
-                                inverter.Select(SpfController.Avr);
+                            case SpfResultCode.ComPortNotOnline:
+                                inverter.Select(SpfController.Ens);
                                 break;
-                            case SpfResultCode.PERMISSION_MISSING:
-                                if (!inverter.Login(SpfController.Avr))
+                            case SpfResultCode.SpfLoginRequired:
+                                if (!inverter.Login(SpfController.Ens))
                                     throw new SpfCommunicationException("avr: no login possible");
                                 break;
                             default:
@@ -152,9 +152,9 @@ namespace LANRONIX.Device.Swr1
             var inverter = ContainerProvider.Get().Resolve<Inverter>();
 
             // Reads only the capability flags word at 0x50, using the shared retry helper.
-            return inverter.Transaction.WithRetry(SpfController.Avr, () =>
+            return inverter.Transaction.WithRetry(SpfController.Ens, () =>
             {
-                return spf.ReadMemory<UInt16>(SpfMemoryPage.EEPROM, (UInt16)0x0050);
+                return spf.ReadMemory<UInt16>(SpfMemoryPage.Eeprom, (UInt16)0x0050);
             });
         }
 
@@ -172,26 +172,26 @@ namespace LANRONIX.Device.Swr1
                 {
                     try
                     {
-                        var tmp = spf.ReadMemory(SpfMemoryPage.EEPROM, (UInt16)(i * 32), 32);
+                        var tmp = spf.ReadMemory(SpfMemoryPage.Eeprom, (UInt16)(i * 32), 32);
                         tmp.CopyTo(eeprom, (i * 32));
                     }
                     catch (SpfDllException ex)
                     {
                         switch (ex.ResultCode)
                         {
-                            case SpfResultCode.BUSY:
-                            case SpfResultCode.NO_ANSWER:
+                            case SpfResultCode.SpfServiceIsBusy:
+                            case SpfResultCode.NoAnswer:
                                 System.Threading.Thread.Sleep(100);
                                 if (j == 4)
                                 {
                                     throw new SpfCommunicationException(ex);
                                 }
                                 break;
-                            case SpfResultCode.NO_CONTROLLER:
-                                inverter.Select(SpfController.Avr);
+                            case SpfResultCode.ComPortNotOnline:
+                                inverter.Select(SpfController.Ens);
                                 break;
-                            case SpfResultCode.PERMISSION_MISSING:
-                                if (!inverter.Login(SpfController.Avr))
+                            case SpfResultCode.SpfLoginRequired:
+                                if (!inverter.Login(SpfController.Ens))
                                     throw new SpfCommunicationException("avr: no login possible");
                                 break;
                             default:
@@ -224,26 +224,26 @@ namespace LANRONIX.Device.Swr1
                 {
                     try
                     {
-                        var tmp = spf.ReadMemory(SpfMemoryPage.EEPROM, (UInt16)(i * 32), 32);
+                        var tmp = spf.ReadMemory(SpfMemoryPage.Eeprom, (UInt16)(i * 32), 32);
                         tmp.CopyTo(eeprom, (i * 32));
                     }
                     catch (SpfDllException ex)
                     {
                         switch (ex.ResultCode)
                         {
-                            case SpfResultCode.BUSY:
-                            case SpfResultCode.NO_ANSWER:
+                            case SpfResultCode.SpfServiceIsBusy:
+                            case SpfResultCode.NoAnswer:
                                 System.Threading.Thread.Sleep(100);
                                 if (j == 4)
                                 {
                                     throw new SpfCommunicationException(ex);
                                 }
                                 break;
-                            case SpfResultCode.NO_CONTROLLER:
-                                inverter.Select(SpfController.Avr);
+                            case SpfResultCode.ComPortNotOnline:
+                                inverter.Select(SpfController.Ens);
                                 break;
-                            case SpfResultCode.PERMISSION_MISSING:
-                                if (!inverter.Login(SpfController.Avr))
+                            case SpfResultCode.SpfLoginRequired:
+                                if (!inverter.Login(SpfController.Ens))
                                     throw new SpfCommunicationException("avr: no login possible");
                                 break;
                             default:
@@ -273,26 +273,26 @@ namespace LANRONIX.Device.Swr1
                 {
                     try
                     {
-                        var tmp = spf.ReadMemory(SpfMemoryPage.EEPROM, (UInt16)(i * 32), 32);
+                        var tmp = spf.ReadMemory(SpfMemoryPage.Eeprom, (UInt16)(i * 32), 32);
                         tmp.CopyTo(eeprom, (i * 32));
                     }
                     catch (SpfDllException ex)
                     {
                         switch (ex.ResultCode)
                         {
-                            case SpfResultCode.BUSY:
-                            case SpfResultCode.NO_ANSWER:
+                            case SpfResultCode.SpfServiceIsBusy:
+                            case SpfResultCode.NoAnswer:
                                 System.Threading.Thread.Sleep(100);
                                 if (j == 4)
                                 {
                                     throw new SpfCommunicationException(ex);
                                 }
                                 break;
-                            case SpfResultCode.NO_CONTROLLER:
-                                inverter.Select(SpfController.Avr);
+                            case SpfResultCode.ComPortNotOnline:
+                                inverter.Select(SpfController.Ens);
                                 break;
-                            case SpfResultCode.PERMISSION_MISSING:
-                                if (!inverter.Login(SpfController.Avr))
+                            case SpfResultCode.SpfLoginRequired:
+                                if (!inverter.Login(SpfController.Ens))
                                     throw new SpfCommunicationException("avr: no login possible");
                                 break;
                             default:

@@ -32,16 +32,16 @@ namespace LANRONIX.Device.Swr1
 		{
 			Spf spf = ContainerProvider.Get().Resolve<Spf>();
 			Inverter inverter = ContainerProvider.Get().Resolve<Inverter>();
-			return inverter.Transaction.WithRetry<Ia4EvuFunctionFlags>(SpfController.Spf4000Compatible, () => (Ia4EvuFunctionFlags)spf.ReadMemory<byte>(SpfMemoryPage.EEPROM, 765));
+			return inverter.Transaction.WithRetry<Ia4EvuFunctionFlags>(SpfController.Strg, () => (Ia4EvuFunctionFlags)spf.ReadMemory<byte>(SpfMemoryPage.Eeprom, 765));
 		}
 
 		private void WriteEvuFunctionFlags(Ia4EvuFunctionFlags flags)
 		{
 			Spf spf = ContainerProvider.Get().Resolve<Spf>();
 			Inverter inverter = ContainerProvider.Get().Resolve<Inverter>();
-			inverter.Transaction.WithRetry(SpfController.Spf4000Compatible, delegate
+			inverter.Transaction.WithRetry(SpfController.Strg, delegate
 			{
-				spf.WriteMemory(SpfMemoryPage.EEPROM, 765, (byte)flags);
+				spf.WriteMemory(SpfMemoryPage.Eeprom, 765, (byte)flags);
 			});
 		}
 
@@ -53,7 +53,7 @@ namespace LANRONIX.Device.Swr1
 		{
 			Spf spf = ContainerProvider.Get().Resolve<Spf>();
 			Inverter inverter = ContainerProvider.Get().Resolve<Inverter>();
-			return inverter.Transaction.WithRetry<ushort>(SpfController.Spf4000Compatible, delegate
+			return inverter.Transaction.WithRetry<ushort>(SpfController.Strg, delegate
 			{
 				try
 				{
@@ -61,7 +61,7 @@ namespace LANRONIX.Device.Swr1
 				}
 				catch (SpfDllException ex)
 				{
-					if (ex.ResultCode == SpfResultCode.TableNotExists)
+					if (ex.ResultCode == SpfResultCode.SpfInvalidRequest)
 					{
 						throw new NotSupportedException();
 					}
@@ -79,7 +79,7 @@ namespace LANRONIX.Device.Swr1
 		{
 			Spf spf = ContainerProvider.Get().Resolve<Spf>();
 			Inverter inverter = ContainerProvider.Get().Resolve<Inverter>();
-			return inverter.Transaction.WithRetry(SpfController.Spf4000Compatible, delegate
+			return inverter.Transaction.WithRetry(SpfController.Strg, delegate
 			{
 				try
 				{
@@ -87,9 +87,9 @@ namespace LANRONIX.Device.Swr1
 				}
 				catch (SpfDllException ex)
 				{
-					if (ex.ResultCode == SpfResultCode.TableNotExists || ex.ResultCode == SpfResultCode.InvalidTable)
+					if (ex.ResultCode == SpfResultCode.SpfInvalidRequest || ex.ResultCode == SpfResultCode.SpfMsgCannotBeProcessed)
 					{
-						return spf.ReadMemory<OldEolData>(SpfMemoryPage.EEPROM, 32).GetArticleNo();
+						return spf.ReadMemory<OldEolData>(SpfMemoryPage.Eeprom, 32).GetArticleNo();
 					}
 					throw;
 				}
@@ -103,7 +103,7 @@ namespace LANRONIX.Device.Swr1
 		{
 			Spf spf = ContainerProvider.Get().Resolve<Spf>();
 			Inverter inverter = ContainerProvider.Get().Resolve<Inverter>();
-			return inverter.Transaction.WithRetry(SpfController.Spf4000Compatible, delegate
+			return inverter.Transaction.WithRetry(SpfController.Strg, delegate
 			{
 				try
 				{
@@ -111,9 +111,9 @@ namespace LANRONIX.Device.Swr1
 				}
 				catch (SpfDllException ex)
 				{
-					if (ex.ResultCode == SpfResultCode.TableNotExists || ex.ResultCode == SpfResultCode.InvalidTable)
+					if (ex.ResultCode == SpfResultCode.SpfInvalidRequest || ex.ResultCode == SpfResultCode.SpfMsgCannotBeProcessed)
 					{
-						return spf.ReadMemory<OldEolData>(SpfMemoryPage.EEPROM, 32).GetSerialNo();
+						return spf.ReadMemory<OldEolData>(SpfMemoryPage.Eeprom, 32).GetSerialNo();
 					}
 					throw;
 				}
@@ -148,7 +148,7 @@ namespace LANRONIX.Device.Swr1
 		{
 			Spf spf = ContainerProvider.Get().Resolve<Spf>();
 			Inverter inverter = ContainerProvider.Get().Resolve<Inverter>();
-			return inverter.Transaction.WithRetry<ushort>(SpfController.Spf4000Compatible, delegate
+			return inverter.Transaction.WithRetry<ushort>(SpfController.Strg, delegate
 			{
 				try
 				{
@@ -194,7 +194,7 @@ namespace LANRONIX.Device.Swr1
 				}
 				catch (SpfDllException ex)
 				{
-					if (ex.ResultCode == SpfResultCode.TableNotExists)
+					if (ex.ResultCode == SpfResultCode.SpfInvalidRequest)
 					{
 						throw new NotSupportedException();
 					}
@@ -212,7 +212,7 @@ namespace LANRONIX.Device.Swr1
 		{
 			Spf spf = ContainerProvider.Get().Resolve<Spf>();
 			Inverter inverter = ContainerProvider.Get().Resolve<Inverter>();
-			return inverter.Transaction.WithRetry(SpfController.Spf4000Compatible, delegate
+			return inverter.Transaction.WithRetry(SpfController.Strg, delegate
 			{
 				SpfMsg spfMsg = new SpfMsg(4);
 				spfMsg.Command = 3;
@@ -231,7 +231,7 @@ namespace LANRONIX.Device.Swr1
 		{
 			Spf spf = ContainerProvider.Get().Resolve<Spf>();
 			Inverter inverter = ContainerProvider.Get().Resolve<Inverter>();
-			return inverter.Transaction.WithRetry(SpfController.Spf4000Compatible, delegate
+			return inverter.Transaction.WithRetry(SpfController.Strg, delegate
 			{
 				SpfMsg spfMsg = new SpfMsg(4);
 				spfMsg.Command = 3;
@@ -254,7 +254,7 @@ namespace LANRONIX.Device.Swr1
 		{
 			Spf spf = ContainerProvider.Get().Resolve<Spf>();
 			Inverter inverter = ContainerProvider.Get().Resolve<Inverter>();
-			return inverter.Transaction.WithRetry(SpfController.Spf4000Compatible, delegate
+			return inverter.Transaction.WithRetry(SpfController.Strg, delegate
 			{
 				SpfMsg spfMsg = new SpfMsg(4);
 				spfMsg.Command = 7;
