@@ -40,6 +40,13 @@ namespace LANRONIX.Tests
             Assert.NotSame(data.AvrEepromCurrent, data.AvrEepromOld);
             Assert.Equal(50.2f, data.AvrEepromCurrent.FrequencyUpper, 2);
             Assert.Equal("localhost", data.InverterName);
+
+            var step = (ConnectionStep)logic.CurrentStep;
+            step.Connection = ConnectionType.Serial;
+            step.SerialPort = 3;
+            step.SerialBusAddress = 7;
+            Assert.True(step.Validate());
+            Assert.Equal("COM3", data.InverterName);
         });
 
         [Fact]
