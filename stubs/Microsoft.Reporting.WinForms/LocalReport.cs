@@ -230,6 +230,17 @@ namespace Microsoft.Reporting.WinForms
                         }
                         counts[counts.Count - 1]++;
                     }
+                    // Mono's player refuses the whole record for a figure of fewer than three points.
+                    var figures = new List<PointF>();
+                    for (int f = 0, start = 0; f < counts.Count; start += counts[f++])
+                    {
+                        if (counts[f] >= 3)
+                        {
+                            figures.AddRange(points.Skip(start).Take(counts[f]));
+                        }
+                    }
+                    points = figures.ToArray();
+                    counts.RemoveAll(c => c < 3);
                     w.Write(91); w.Write(32 + 4 * counts.Count + 4 * points.Length); // EMR_POLYPOLYGON16
                     w.Write(0); w.Write(0); w.Write(width - 1); w.Write(height - 1);
                     w.Write(counts.Count); w.Write(points.Length);
