@@ -111,6 +111,20 @@ namespace LANRONIX.Tests
         }
 
         [Fact]
+        public void NewFrequencyDependsOnTheGrid()
+        {
+            SerialNo serialNo = new SerialNoNew(Encoding.ASCII.GetBytes("90411KC200417"));
+            decimal low = Const.CalculateFrequency(serialNo, Grid.LowVoltage);
+            decimal medium = Const.CalculateFrequency(serialNo, Grid.MediumVoltage);
+            Assert.NotEqual(low, medium);
+            foreach (decimal f in new[] { low, medium })
+            {
+                Assert.Equal(0m, f % 0.05m);
+                Assert.True(f <= 51.5m);
+            }
+        }
+
+        [Fact]
         public void AddressTextsShowPhoneAndFaxAsGiven()
         {
             Assert.Equal("Netz\nHerr A\nWeg 1\n\n\nTel.: 1, Fax: 2", new UtilityAddress { Company = "Netz", Contact = "Herr A", Address = "Weg 1", Phone = "1", Fax = "2" }.ToString());

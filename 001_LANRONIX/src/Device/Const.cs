@@ -38,14 +38,14 @@ namespace LANRONIX.Device
 		}
 
 		/// <summary>
-		/// Spreads the inverters over the 26 limits from 50.25 Hz to 51.5 Hz in 0.05 Hz steps, by
-		/// the sum of the characters of the serial number, so that the inverters of one grid do
-		/// not all disconnect at the same frequency. Both grid levels use the same range.
+		/// Spreads the inverters over 13 limits in 0.05 Hz steps, by the sum of the characters of
+		/// the serial number, so that the inverters of one grid do not all disconnect at the same
+		/// frequency. Low voltage uses 50.25 Hz to 50.85 Hz, medium voltage 50.9 Hz to 51.5 Hz.
 		/// </summary>
 		public static decimal CalculateFrequency(SerialNo serialNo, Grid grid)
 		{
 			int sum = serialNo.ToString().Sum(c => (int)c);
-			return 50.25m + 0.05m * (sum % 26);
+			return (grid == Grid.MediumVoltage ? 50.9m : 50.25m) + 0.05m * (sum % 13);
 		}
 	}
 }
