@@ -5,7 +5,7 @@
  * its panel, move WizardLogic, attach handlers to the new step, add its panel and call OnEnter.
  * Next validates asynchronously with the form disabled, then returns to the UI thread through
  * BeginInvoke before moving on. Closing is refused unless recovery is confirmed, Cancel is
- * enabled, or Next is enabled on the last step.
+ * enabled, the application exits, or Next is enabled on the last step.
  */
 using System;
 using System.ComponentModel;
@@ -59,7 +59,7 @@ namespace LANRONIX
 		}
 
 		/// <summary>
-		/// AcceptButton makes Enter act as Next, and Closing routes every close attempt through
+		/// AcceptButton makes Enter act as Next, and FormClosing routes every close attempt through
 		/// MainFormClosing.
 		/// </summary>
 		private void InitializeComponent()
@@ -122,7 +122,7 @@ namespace LANRONIX
 			base.FormBorderStyle = FormBorderStyle.FixedDialog;
 			base.MaximizeBox = false;
 			base.Name = "MainForm";
-			base.Closing += this.MainFormClosing;
+			base.FormClosing += this.MainFormClosing;
 			this.panelRight.ResumeLayout(false);
 			((ISupportInitialize)this.pictureBox2).EndInit();
 			((ISupportInitialize)this.pictureBox1).EndInit();
@@ -135,6 +135,9 @@ namespace LANRONIX
 		{
 			InitializeComponent();
 			Thread.CurrentThread.Name = "UI-Thread";
+			// Program.Main may have subscribed the handler already; it must run only once, or its
+			// second message box swallows the exit that the first one started.
+			Application.ThreadException -= Program.ApplicationThreadException;
 			Application.ThreadException += Program.ApplicationThreadException;
 			WizardLogic wizardLogic = ContainerProvider.Get().Resolve<WizardLogic>();
 			currentStep = wizardLogic.CurrentStep;
@@ -268,6 +271,7 @@ namespace LANRONIX
 			{
 				Enabled = true;
 				Close();
+				return;
 			}
 			if (wizardLogic.Recovery)
 			{
@@ -330,10 +334,10 @@ namespace LANRONIX
 		/// <summary>
 		/// The close starts refused, and each later condition can only lift the refusal. For
 		/// example, in recovery, answering Yes allows the close even when Cancel is disabled, and
-		/// answering No returns at once with the close refused. Outside recovery, an enabled Cancel
-		/// or an enabled Next on LastStep allows it.
+		/// answering No returns at once with the close refused. Outside recovery, an enabled Cancel,
+		/// an application exit or an enabled Next on LastStep allows it.
 		/// </summary>
-		private void MainFormClosing(object sender, CancelEventArgs e)
+		private void MainFormClosing(object sender, FormClosingEventArgs e)
 		{
 			WizardLogic wizardLogic = ContainerProvider.Get().Resolve<WizardLogic>();
 			e.Cancel = true;
@@ -348,7 +352,7 @@ namespace LANRONIX
 					return;
 				}
 			}
-			if (buttonCancel.Enabled)
+			if (buttonCancel.Enabled || e.CloseReason == CloseReason.ApplicationExitCall)
 			{
 				e.Cancel = false;
 			}

@@ -187,7 +187,7 @@ namespace LANRONIX
                 using (var stream = new StreamWriter(path, true, System.Text.Encoding.UTF8))
                 {
                     stream.WriteLine(string.Format(CultureInfo.InvariantCulture,
-                        "[{0:yyyy-MM-dd HH:mm:ss.fff}] {1}", DateTime.Now, ex.Message), "ERROR");
+                        "[{0:yyyy-MM-dd HH:mm:ss.fff}] {1}", DateTime.Now, ex.Message));
 
                     stream.WriteLine (string.Format (CultureInfo.InvariantCulture,
                         "{0}", ei.ToString ()));

@@ -113,7 +113,7 @@ namespace LANRONIX
 
 		/// <summary>
 		/// Address structs get null strings when they are missing from the file. Their ToString
-		/// reads Contact, Address, Phone and Fax through Length, so those fields must be set.
+		/// takes a null Contact, Address, Phone or Fax as empty.
 		/// </summary>
 		public UtilityAddress UtilityAddress;
 
@@ -154,23 +154,23 @@ namespace LANRONIX
 
 			text.Append(Company + "\n");
 
-			if (Contact.Length > 0)
+			if (!string.IsNullOrEmpty(Contact))
 				text.Append(Contact + "\n");
 
-			if (Address.Length > 0)
+			if (!string.IsNullOrEmpty(Address))
 				text.Append(Address + "\n");
 
 			text.Append("\n\n");
 
 			// The three conditions exclude each other, and when both Phone and Fax are empty no
 			// phone/fax line is written.
-			if ((Phone.Length > 0) && (Fax.Length > 0))
+			if (!string.IsNullOrEmpty(Phone) && !string.IsNullOrEmpty(Fax))
 				text.AppendFormat(System.Globalization.CultureInfo.CurrentCulture, "{2} {0}, {3} {1}", Phone, Fax, Localization.StructsAddressPhone, Localization.StructsAddressFax);
 
-			if ((Phone.Length > 0) && (Fax.Length == 0))
+			if (!string.IsNullOrEmpty(Phone) && string.IsNullOrEmpty(Fax))
 				text.AppendFormat(System.Globalization.CultureInfo.CurrentCulture, "{1} {0}", Phone, Localization.StructsAddressPhone);
 
-			if ((Phone.Length == 0) && (Fax.Length > 0))
+			if (string.IsNullOrEmpty(Phone) && !string.IsNullOrEmpty(Fax))
 				text.AppendFormat(System.Globalization.CultureInfo.CurrentCulture, "{1} {0}", Fax, Localization.StructsAddressFax);
 
 			return text.ToString();
@@ -196,22 +196,22 @@ namespace LANRONIX
 
 			text.Append(Company + "\n");
 
-			if (Contact.Length > 0)
+			if (!string.IsNullOrEmpty(Contact))
 				text.Append(Contact + "\n");
 
-			if (Address.Length > 0)
+			if (!string.IsNullOrEmpty(Address))
 				text.Append(Address + "\n");
 
 			// Unlike UtilityAddress, only one line break comes before the phone/fax line.
 			text.Append("\n");
 
-			if ((Phone.Length > 0) && (Fax.Length > 0))
+			if (!string.IsNullOrEmpty(Phone) && !string.IsNullOrEmpty(Fax))
 				text.AppendFormat(System.Globalization.CultureInfo.CurrentCulture, "{2} {0}, {3} {1}", Phone, Fax, Localization.StructsAddressPhone, Localization.StructsAddressFax);
 
-			if ((Phone.Length > 0) && (Fax.Length == 0))
+			if (!string.IsNullOrEmpty(Phone) && string.IsNullOrEmpty(Fax))
 				text.AppendFormat(System.Globalization.CultureInfo.CurrentCulture, "{1} {0}", Phone, Localization.StructsAddressPhone);
 
-			if ((Phone.Length == 0) && (Fax.Length > 0))
+			if (string.IsNullOrEmpty(Phone) && !string.IsNullOrEmpty(Fax))
 				text.AppendFormat(System.Globalization.CultureInfo.CurrentCulture, "{1} {0}", Fax, Localization.StructsAddressFax);
 
 			return text.ToString();
@@ -236,16 +236,16 @@ namespace LANRONIX
 
 			text.Append(Company + "\n");
 
-			if (Contact.Length > 0)
+			if (!string.IsNullOrEmpty(Contact))
 				text.Append(Contact + "\n");
 
-			if (Address.Length > 0)
+			if (!string.IsNullOrEmpty(Address))
 				text.Append(Address + "\n");
 
 			text.Append("\n");
 
 			// There is no fax field, and this format call uses the current culture implicitly.
-			if (Phone.Length > 0)
+			if (!string.IsNullOrEmpty(Phone))
 				text.AppendFormat("{1} {0}", Phone, Localization.StructsAddressPhone);
 
 			return text.ToString();

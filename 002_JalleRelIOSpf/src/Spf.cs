@@ -318,7 +318,7 @@ namespace JalleRel.IO.Spf
             TransmitMessage(paraMsg, out respMsg);
 
             // A shorter reply is reported as NoAnswer, which SpfTransaction treats as retryable. A
-            // longer reply is returned whole, not trimmed to length.
+            // longer reply is trimmed to length.
             if (respMsg.Length < length)
             {
                 throw new SpfDllException(SpfResultCode.NoAnswer, GetErrorString(SpfResultCode.NoAnswer));
@@ -326,6 +326,7 @@ namespace JalleRel.IO.Spf
 
             byte[] byteArray = new byte[respMsg.Length];
             respMsg.CopyTo(byteArray, 0);
+            Array.Resize(ref byteArray, length);
 
             return byteArray;
         }
@@ -357,6 +358,7 @@ namespace JalleRel.IO.Spf
 
             byte[] byteArray = new byte[respMsg.Length];
             respMsg.CopyTo(byteArray, 0);
+            Array.Resize(ref byteArray, length);
 
             return byteArray;
         }
@@ -374,8 +376,8 @@ namespace JalleRel.IO.Spf
             // The struct's marshalled size is cast to byte, so a struct of 256 bytes or more wraps
             // to a smaller length.
             byte length = (byte)Marshal.SizeOf(typeof(T));
-            // ConvertByteArrayToStruct requires an exact size match. A reply longer than the
-            // struct makes it throw FormatDataMismatch.
+            // ConvertByteArrayToStruct requires an exact size match, which ReadMemory's trimmed
+            // reply gives.
             byte[] byteArray = ReadMemory(page, adr, length);
             return SpfTools.ConvertByteArrayToStruct<T>(byteArray);
         }

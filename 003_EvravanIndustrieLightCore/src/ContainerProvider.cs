@@ -49,7 +49,10 @@ namespace Evravan.Industrie.LightCore
 
         public static void Clear()
         {
-            containers = new Dictionary<Guid, IContainer>();
+            lock (containers)
+            {
+                containers.Clear();
+            }
         }
     }
 }

@@ -27,6 +27,7 @@ namespace LANRONIX.Tests
         [InlineData(Grid.MediumVoltage, true, 10100, 0x0311, 0x30, UpdateSolution.L7bNewF005MS)]
         [InlineData(Grid.LowVoltage, true, 10100, 0x1A42, 0x30, UpdateSolution.L3bNewF005Ns)]
         [InlineData(Grid.LowVoltage, true, 5500, 0x0316, 0x30, UpdateSolution.L2CurveBdewNs)]
+        [InlineData(Grid.LowVoltage, true, 5500, 0x0320, 0x30, UpdateSolution.L2CurveBdewNs)]
         [InlineData(Grid.LowVoltage, true, 6000, 0x0320, 0x31, UpdateSolution.L5InterimSolutionNs)]
         [InlineData(Grid.MediumVoltage, true, 6000, 0x0320, 0x30, UpdateSolution.L6Bdew2008Ms)]
         [InlineData(Grid.LowVoltage, true, 5000, 0x0320, 0x30, UpdateSolution.L1Vde4105Ns)]
@@ -121,6 +122,89 @@ namespace LANRONIX.Tests
             {
                 Assert.Equal(0m, f % 0.05m);
                 Assert.True(f <= 51.5m);
+            }
+        }
+
+        static readonly byte[] SampleEol = { 0x02, 0x01, 0x11, 0x03, 0x01, 0x00, 0x01, 0x10, 0x00, 0x72, 0x66, 0x39, 0x30, 0x34, 0x31, 0x31,
+            0x4B, 0x43, 0x32, 0x30, 0x30, 0x34, 0x31, 0x37, 0x00, 0x00, 0x00, 0x00, 0x00, 0xA0, 0x05, 0x55 };
+
+        [Fact]
+        public void ParameterComparisonSkipsTheChecksumButNotTheCalibration()
+        {
+            var eol = SpfTools.ConvertByteArrayToStruct<EolData>(SampleEol);
+            var images = new Func<byte[], AvrEepromX>[] { b => new AvrEeprom4(b), b => new AvrEeprom402(b, eol) };
+            foreach (var image in images)
+            {
+                byte[] bytes = new byte[512];
+                bytes[0x62] = 0x14;
+                byte[] otherChecksum = (byte[])bytes.Clone();
+                otherChecksum[0x60] = 0x77;
+                Assert.True(image(bytes).Equals(image(otherChecksum)));
+                byte[] otherParameter = (byte[])bytes.Clone();
+                otherParameter[0x64] = 0x1E;
+                Assert.False(image(bytes).Equals(image(otherParameter)));
+            }
+            byte[] otherCalibration = new byte[512];
+            otherCalibration[0x34] = 0x01;
+            Assert.False(new AvrEeprom4(new byte[512]).Equals(new AvrEeprom4(otherCalibration)));
+        }
+
+        /// <summary>
+        /// An AVR that keeps no write and answers every read with zeros, and whose controller is
+        /// lost (not online) whenever Lost says so for the number of the write, 0 for a read.
+        /// </summary>
+        class LosingSpf : Spf
+        {
+            public Func<int, bool> Lost;
+            int _writes;
+
+            public override void TransmitMessage(SpfMsg inMsg, out SpfMsg outMsg)
+            {
+                bool write = (inMsg.Command & 1) == 1;
+                if (Lost(write ? ++_writes : 0))
+                    throw new SpfDllException(SpfResultCode.ComPortNotOnline, "not online");
+                outMsg = new SpfMsg(write ? (byte)0 : (byte)((inMsg[(byte)(inMsg.Length - 1)] & 0x3F) + 1));
+            }
+        }
+
+        static void UseAvr(Func<int, bool> lost)
+        {
+            var builder = new LightCore.ContainerBuilder();
+            builder.DefaultControlledBy<LightCore.Lifecycle.SingletonLifecycle>();
+            builder.Register<Spf>(new LosingSpf { Lost = lost });
+            builder.Register<Inverter>();
+            builder.Register<Avr>(new Avr());
+            builder.Register<AvrEepromHelper>();
+            Evravan.Industrie.LightCore.ContainerProvider.Set(builder.Build());
+        }
+
+        [Fact]
+        public void AvrReadsAndWritesFailWhenTheControllerStaysLost()
+        {
+            var helper = new AvrEepromHelper();
+            var reads = new Func<AvrEepromX>[] { helper.ReadEeprom3, helper.ReadEeprom4, helper.ReadEeprom402, helper.ReadEeprom408, helper.ReadEeprom414 };
+            foreach (var read in reads)
+            {
+                UseAvr(n => true);
+                Assert.Throws<SpfCommunicationException>(() => read());
+            }
+
+            // The reload enable word and the lifetime are the only bytes that do not read back.
+            byte[] bytes = new byte[512];
+            for (int i = 0x42; i < 0x46; i++)
+                bytes[i] = 0x42;
+            var eol = SpfTools.ConvertByteArrayToStruct<EolData>(SampleEol);
+            var writes = new Action[] { () => new AvrEeprom3(bytes).WriteEepromAfterReset(), () => new AvrEeprom3(bytes).WriteParameter(),
+                () => new AvrEeprom4(bytes).WriteParameter(), () => new AvrEeprom402(bytes, eol).WriteParameter(),
+                () => new AvrEeprom408(bytes, eol).WriteParameter(), () => new AvrEeprom414(bytes, eol).WriteParameter() };
+            foreach (var write in writes)
+            {
+                // Lost on every try, or only on the fifth, with mismatches before and after it.
+                foreach (Func<int, bool> lost in new Func<int, bool>[] { n => true, n => n == 5 })
+                {
+                    UseAvr(lost);
+                    Assert.Throws<SpfCommunicationException>(write);
+                }
             }
         }
 

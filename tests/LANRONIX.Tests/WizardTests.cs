@@ -42,6 +42,10 @@ namespace LANRONIX.Tests
             box.Text = "AKZEPT";
             Assert.False(step.AllowNext);
             Assert.False(step.AllowPrevious);
+
+            // Cancel on this page only closes the program.
+            typeof(MainForm).GetMethod("ButtonCancelClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(Program.MainForm, new object[] { null, EventArgs.Empty });
+            Assert.Same(step, logic.CurrentStep);
         });
 
         [Fact]
@@ -138,6 +142,12 @@ namespace LANRONIX.Tests
             Assert.Contains(DateTime.Now.ToShortDateString(), text);
             Assert.Contains("Lösung L 7b MS / neue f; 0,05 Hz MS\nNeue obere Frequenzgrenze: 50,45 Hz", text);
             Assert.Contains(Localization.UpdateSolutionTextL7b, text);
+
+            // Addresses that no settings file and no typing filled in count as empty.
+            logic.Data.AddressStation = new StationAddress();
+            logic.Data.AddressUtility = new UtilityAddress();
+            typeof(ProtocolPanel).GetMethod("ExportReportPdf", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(step.Panel, new object[] { pdf });
+            Assert.StartsWith("%PDF", File.ReadAllText(pdf));
         });
 
         [Fact]

@@ -32,7 +32,8 @@ namespace LANRONIX.Tools
 			doc.XmlResolver = null;
 			try
 			{
-				doc.Load(reportStream);
+				using (reportStream)
+					doc.Load(reportStream);
 			}
 			catch (XmlException)
 			{

@@ -84,7 +84,7 @@ namespace LANRONIX.Device.Swr1
                 AssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple,
                 Binder = new AvrEepromDeserializationBinder()
             };
-            using (var fs = File.Open(path, FileMode.Open))
+            using (var fs = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read))
 			{
                 object or = b.Deserialize(fs);
 				if ( or is AvrEeprom ) {	//Umwandeln

@@ -717,12 +717,12 @@ namespace LANRONIX.Device.Swr1
                                     eepromIsOk = false;
                             }
                         }
-                        // If the read-back does not match, the step waits 100 ms and repeats. On
-                        // the fifth mismatch (i == 4) the whole write is aborted.
+                        // If the read-back does not match, the step waits 100 ms and repeats. A
+                        // mismatch from the fifth attempt on (i >= 4) aborts the whole write.
                         if (!eepromIsOk)
                         {
                             Thread.Sleep(100);
-                            if (i == 4)
+                            if (i >= 4)
                                 throw new SpfCommunicationException("unable to rewrite eeprom after reset");
                             else
                                 continue;
@@ -734,12 +734,12 @@ namespace LANRONIX.Device.Swr1
                         {
                             case SpfResultCode.SpfServiceIsBusy:
                                 Thread.Sleep(100);
-                                if (i == 4)
+                                if (i >= 4)
                                     throw new SpfCommunicationException(e);
                                 break;
                             // Losing the selection or the login is repaired and the step is
                             // retried at once without a pause. Each such retry still uses up one
-                            // of the 8 attempts.
+                            // of the 8 attempts; on the last one the write is aborted.
                             case SpfResultCode.ComPortNotOnline:
                                 inverter.Select(SpfController.Ens);
                                 break;
@@ -750,6 +750,8 @@ namespace LANRONIX.Device.Swr1
                             default:
                                 throw new SpfCommunicationException(e);
                         }
+                        if (i == 7)
+                            throw new SpfCommunicationException(e);
                         continue;
                     }
                     // The step succeeded, so the retry loop is left and the next step begins.
@@ -801,7 +803,7 @@ namespace LANRONIX.Device.Swr1
                         if (!eepromIsOk)
                         {
                             Thread.Sleep(100);
-                            if (i == 4)
+                            if (i >= 4)
                                 throw new SpfCommunicationException("unable to write parameters to eeprom");
                             else
                                 continue;
@@ -813,7 +815,7 @@ namespace LANRONIX.Device.Swr1
                         {
                             case SpfResultCode.SpfServiceIsBusy:
                                 Thread.Sleep(100);
-                                if (i == 4)
+                                if (i >= 4)
                                     throw new SpfCommunicationException(e);
                                 break;
                             case SpfResultCode.ComPortNotOnline:
@@ -826,6 +828,8 @@ namespace LANRONIX.Device.Swr1
                             default:
                                 throw new SpfCommunicationException(e);
                         }
+                        if (i == 7)
+                            throw new SpfCommunicationException(e);
                         continue;
                     }
                     break;

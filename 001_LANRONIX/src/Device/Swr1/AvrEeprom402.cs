@@ -458,8 +458,8 @@ namespace LANRONIX.Device.Swr1
 			// test calibration
 			byte[] cmpBytes = cmpEe.ToByteArray();
 			byte[] thisBytes = this.ToByteArray();
-			// Bytes 0x20..0x2D span EolHwIndex through EolOk.
-			for (int i = 0x20; i <= 0x2D; i++)
+			// Bytes 0x30..0x3F hold the calibration data.
+			for (int i = 0x30; i <= 0x3F; i++)
 			{
 				if (thisBytes[i] != cmpBytes[i])
 					return false;
@@ -479,8 +479,8 @@ namespace LANRONIX.Device.Swr1
 					return false;
 			}
 
-			// test parameters
-			for (int i = 0x60; i <= 0x9F; i++)  
+			// test parameters (without their checksum at 0x60..0x61)
+			for (int i = 0x62; i <= 0x9F; i++)  
 			{
 				if (thisBytes[i] != cmpBytes[i]) 
 					return false;
@@ -585,9 +585,9 @@ namespace LANRONIX.Device.Swr1
 						if (!success)
 						{
 							Thread.Sleep(100);
-							// A failed verify or a timeout throws on the fifth failed attempt
+							// A failed verify or a timeout throws from the fifth attempt on
 							// (retry 4), after a 100 ms pause each time.
-							if (retry == 4)
+							if (retry >= 4)
 							{
 								throw new SpfCommunicationException("unable to write parameters to eeprom");
 							}
@@ -602,13 +602,13 @@ namespace LANRONIX.Device.Swr1
 						{
 							case SpfResultCode.NoAnswer:
 								Thread.Sleep(100);
-								if (retry == 4)
+								if (retry >= 4)
 								{
 									throw new SpfCommunicationException(e);
 								}
 								break;
-							// Selecting or logging in to the AVR does not throw. It retries the
-							// same pass, which also uses up one of the eight attempts.
+							// Selecting or logging in to the AVR retries the same pass, which
+							// also uses up one of the eight attempts; the eighth throws.
 							case SpfResultCode.ComPortNotOnline:
 								inverter.Select(SpfController.Ens);
 								break;
@@ -621,6 +621,8 @@ namespace LANRONIX.Device.Swr1
 							default:
 								throw new SpfCommunicationException(e);
 						}
+						if (retry == 7)
+							throw new SpfCommunicationException(e);
 						continue;
 					}
 					break;
@@ -1044,8 +1046,8 @@ namespace LANRONIX.Device.Swr1
 					return false;
 			}
 
-			// test parameters
-			for (int i = 0x60; i <= 0x9F; i++)
+			// test parameters (without their checksum at 0x60..0x61)
+			for (int i = 0x62; i <= 0x9F; i++)
 			{
 				if (thisBytes[i] != cmpBytes[i])
 					return false;
@@ -1101,7 +1103,7 @@ namespace LANRONIX.Device.Swr1
 			byte[] bytes = ToByteArray();
 
 			// The sequence matches AvrEeprom4: 0x42 first, then 0x60..0x7F and 0x80..0x9F, each
-			// read back. A failed verify or a timeout throws on the fifth failure.
+			// read back. A failed verify or a timeout throws from the fifth attempt on.
 			for (int i = 0; i < 3; i++)
 			{
 				for (int retry = 0; retry < 8; retry++)
@@ -1140,7 +1142,7 @@ namespace LANRONIX.Device.Swr1
 						if (!success)
 						{
 							Thread.Sleep(100);
-							if (retry == 4)
+							if (retry >= 4)
 							{
 								throw new SpfCommunicationException("unable to write parameters to eeprom");
 							}
@@ -1153,7 +1155,7 @@ namespace LANRONIX.Device.Swr1
 						{
 							case SpfResultCode.NoAnswer:
 								Thread.Sleep(100);
-								if (retry == 4)
+								if (retry >= 4)
 								{
 									throw new SpfCommunicationException(e);
 								}
@@ -1170,6 +1172,8 @@ namespace LANRONIX.Device.Swr1
 							default:
 								throw new SpfCommunicationException(e);
 						}
+						if (retry == 7)
+							throw new SpfCommunicationException(e);
 						continue;
 					}
 					break;

@@ -386,7 +386,7 @@ namespace LANRONIX.Device.Swr1
         public virtual UInt16 FrequencyLowerStage2Time
         {
             get { return (UInt16)(eeprom.ParamPeriodicTimeMaxStage2Time * 10); }
-            set { eeprom.ParamPeriodicTimeMaxStage2Time = (byte)(value / 10); UpdateChecksum(); }
+            set { eeprom.ParamPeriodicTimeMaxStage2Time = (UInt16)(value / 10); UpdateChecksum(); }
         }
 
         public virtual UInt16 FrequencyUpperTime
@@ -558,9 +558,9 @@ namespace LANRONIX.Device.Swr1
                         if (!validate)
                         {
                             System.Threading.Thread.Sleep(100);
-                            // A failed check or a busy link throws on the fifth try (j == 4), so
-                            // the three attempts left are never reached.
-                            if (j == 4)
+                            // A failed check or a busy link throws from the fifth try on (j >= 4), so
+                            // the three attempts left serve only a reselect or login.
+                            if (j >= 4)
                             {
                                 throw new SpfCommunicationException("unable to write parameters to eeprom");
                             }
@@ -573,13 +573,13 @@ namespace LANRONIX.Device.Swr1
                         {
                             case SpfResultCode.SpfServiceIsBusy:
                                 System.Threading.Thread.Sleep(100);
-                                if (j == 4)
+                                if (j >= 4)
                                 {
                                     throw new SpfCommunicationException(ex);
                                 }
                                 break;
                             // Reselect or log in and then try again; these attempts count toward
-                            // the eight and do not wait.
+                            // the eight and do not wait, and the eighth throws.
                             case SpfResultCode.ComPortNotOnline:
                                 inverter.Select(SpfController.Ens);
                                 break;
@@ -590,6 +590,8 @@ namespace LANRONIX.Device.Swr1
                             default:
                                 throw new SpfCommunicationException(ex);
                         }
+                        if (j == 7)
+                            throw new SpfCommunicationException(ex);
                         continue;
                     }
 

@@ -354,7 +354,7 @@ namespace LANRONIX.Device.Swr1
             get { return (ushort)(eeprom.ParamPeriodicTimeMaxStage2Time * 10); }
             set
             {
-                eeprom.ParamPeriodicTimeMaxStage2Time = (byte)(value / 10);
+                eeprom.ParamPeriodicTimeMaxStage2Time = (ushort)(value / 10);
                 UpdateChecksum();
             }
         }
@@ -578,7 +578,7 @@ namespace LANRONIX.Device.Swr1
                         if (!is_ok)
                         {
                             System.Threading.Thread.Sleep(100);
-							if (retry_cnt == 4)
+							if (retry_cnt >= 4)
                                 throw new SpfCommunicationException("unable to write parameters to eeprom");
                             continue;
                         }
@@ -588,7 +588,7 @@ namespace LANRONIX.Device.Swr1
 						switch ( ex.ResultCode ) {
 							case SpfResultCode.Undefined: {	
 								System.Threading.Thread.Sleep(100);
-                                if (retry_cnt == 4)
+                                if (retry_cnt >= 4)
                                     throw new SpfCommunicationException(ex);
 							}
 							break;
@@ -605,6 +605,8 @@ namespace LANRONIX.Device.Swr1
                                 throw new SpfCommunicationException(ex);
 							}
 						}
+                        if (retry_cnt == 7)
+                            throw new SpfCommunicationException(ex);
                         continue;
                     }
                     break;

@@ -9,7 +9,7 @@ namespace LANRONIX.Device.Swr1
     /// <summary>
     /// Reads the whole controller memory for each layout version in 32-byte blocks. Each block gets
     /// up to five tries; busy or no answer waits 100 ms, and a missing controller or permission
-    /// leads to a reselect or login before the next try.
+    /// leads to a reselect or login before the next try. A fifth failed try throws.
     /// </summary>
     class AvrEepromHelper
     {
@@ -75,8 +75,7 @@ namespace LANRONIX.Device.Swr1
                                 }
                                 break;
                             // Reselect and login attempts also use up the five tries, so repeated
-                            // loss of the controller ends the loop without an exception and leaves
-                            // that block zero-filled.
+                            // loss of the controller ends in an exception on the fifth.
                             case SpfResultCode.ComPortNotOnline:
                                 inverter.Select(SpfController.Ens);
                                 break;
@@ -87,6 +86,8 @@ namespace LANRONIX.Device.Swr1
                             default:
                                 throw new SpfCommunicationException(ex);
                         }
+                        if (j == 4)
+                            throw new SpfCommunicationException(ex);
                         continue;
                     }
 
@@ -136,6 +137,8 @@ namespace LANRONIX.Device.Swr1
                             default:
                                 throw new SpfCommunicationException(ex);
                         }
+                        if (j == 4)
+                            throw new SpfCommunicationException(ex);
                         continue;
                     }
 
@@ -197,6 +200,8 @@ namespace LANRONIX.Device.Swr1
                             default:
                                 throw new SpfCommunicationException(ex);
                         }
+                        if (j == 4)
+                            throw new SpfCommunicationException(ex);
                         continue;
                     }
 
@@ -249,6 +254,8 @@ namespace LANRONIX.Device.Swr1
                             default:
                                 throw new SpfCommunicationException(ex);
                         }
+                        if (j == 4)
+                            throw new SpfCommunicationException(ex);
                         continue;
                     }
 
@@ -298,6 +305,8 @@ namespace LANRONIX.Device.Swr1
                             default:
                                 throw new SpfCommunicationException(ex);
                         }
+                        if (j == 4)
+                            throw new SpfCommunicationException(ex);
                         continue;
                     }
 

@@ -193,6 +193,9 @@ namespace LANRONIX.UI.Panels
             InitializeComponent();
             _step = step;
             _step.Enter += StepEnter;
+            // The designer checks TCP/IP before its handler is attached; unchecked here, StepEnter's
+            // check runs the handler, which greys the other group.
+            radioButtonTcpIp.Checked = false;
 
             // Bus address lists hold 1 to 220 plus 255 as invariant-culture strings. The strings
             // built in StepEnter therefore match items exactly, and the handlers can parse the

@@ -121,15 +121,21 @@ namespace LANRONIX.UI.Panels
 			try
 			{
 				// Looks in the satellite assembly of the parent UI culture, so a culture such as
-				// de-DE uses the de resources. If that assembly cannot be loaded, the exception is
-				// ignored and the default remains.
-				spec = typeof(DisclaimerPanel).Assembly.GetSatelliteAssembly(CultureInfo.CurrentUICulture.Parent).GetManifestResourceStream("LANRONIX.UI.Panels.DisclaimerRENVILIA.rtf");
+				// de-DE uses the de resources. If that assembly cannot be loaded or lacks the
+				// document, the default remains.
+				var localized = typeof(DisclaimerPanel).Assembly.GetSatelliteAssembly(CultureInfo.CurrentUICulture.Parent).GetManifestResourceStream("LANRONIX.UI.Panels.DisclaimerRENVILIA.rtf");
+				if (localized != null)
+				{
+					spec.Dispose();
+					spec = localized;
+				}
 			}
 			catch
 			{
 			}
 
-			this.richTextBox1.LoadFile(spec, RichTextBoxStreamType.RichText);
+			using (spec)
+				this.richTextBox1.LoadFile(spec, RichTextBoxStreamType.RichText);
 			
 			_step = step;
 		}

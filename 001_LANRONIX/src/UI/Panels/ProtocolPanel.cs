@@ -80,6 +80,7 @@ namespace LANRONIX.UI.Panels
             ReportForm form = new ReportForm();
             this.GenerateReport(form.LocalReport);
             form.ShowDialog();
+            form.Dispose();
         }
 
         private void ButtonProtocolPrintClick(object sender, EventArgs e)
@@ -339,6 +340,7 @@ namespace LANRONIX.UI.Panels
 
                         // Draw the report content
                         ev.Graphics.DrawImage(pageImage, adjustedRect);
+                        pageImage.Dispose();
 
                         // Prepare for the next page. Make sure we haven't hit the end.
                         currentPageIndex++;
@@ -378,9 +380,8 @@ namespace LANRONIX.UI.Panels
                 byte[] bytes = localReport.Render("PDF", deviceInfo, out mimeType, out encoding, out extension, out streams, out warnings);
 
                 // File.Create overwrites any existing file at the path.
-                FileStream stream = File.Create(path);
-                stream.Write(bytes, 0, bytes.Length);
-                stream.Close();
+                using (FileStream stream = File.Create(path))
+                    stream.Write(bytes, 0, bytes.Length);
             }
         }
 

@@ -130,11 +130,11 @@ namespace LANRONIX.Wizard.Steps
                 }
                 // Check if a compatible Solution exists for the current installed IA4 Software
                 // All Inverters with 55 kW and above supports V 8.34 (new tools in grid for support)
-                else if ((ia4power <= 5500 && ia4version < 0x317) || (ia4power > 5500 && ia4version < 0x342))
+                else if ((ia4power < 5500 && ia4version < 0x317) || (ia4power >= 5500 && ia4version < 0x342))
                 {
 
-                    // At power ID 5500 the limit is 0x317, and above it the limit is 0x342. For
-                    // example, power 6000 with version 0x320 lands here, while power 5000 with
+                    // Below power ID 5500 the limit is 0x317, and from 5500 on it is 0x342. For
+                    // example, power 5500 with version 0x320 lands here, while power 5000 with
                     // 0x320 goes to the final branch.
                     if (Grid == Grid.LowVoltage)
                     {
@@ -156,8 +156,8 @@ namespace LANRONIX.Wizard.Steps
                 // Everything is fine, just install the correct AVR
                 else
                 {
-                    // Reached when the masked version is at least 0x317 at power IDs up to 5500,
-                    // or at least 0x342 above that.
+                    // Reached when the masked version is at least 0x317 at power IDs below 5500,
+                    // or at least 0x342 from 5500 on.
                     if (Grid == Grid.LowVoltage)
                     {
                         if (WizardLogic.Data.AvrCountryVersion == 0x31)
