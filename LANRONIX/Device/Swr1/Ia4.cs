@@ -15,15 +15,12 @@ namespace LANRONIX.Device.Swr1
 {
 	internal class Ia4
 	{
-		/// <summary>
-		/// These values equal the literal table and EEPROM numbers passed in the methods below.
-		/// </summary>
-		private const byte _SPF_TABLE_EOLDATA = (byte)2;
-		private const byte _SPF_TABLE_VERSIONS = (byte)7;
-		private const byte _SPF_TABLE_CONTROLS = (byte)75;
-		private const ushort _SPF_TABLE_ERRORSTATE = (ushort)1025;
-		private const ushort _SPF_EEPROM_OLDEOLDATA = (ushort)32;
-		private const ushort _SPF_EEPROM_EVU_FUNCTION_FLAGS = (ushort)765;
+		private const byte _SPF_TABLE_EOLDATA = 2;
+		private const byte _SPF_TABLE_VERSIONS = 7;
+		private const byte _SPF_TABLE_CONTROLS = 75;
+		private const ushort _SPF_TABLE_ERRORSTATE = 1025;
+		private const byte _SPF_EEPROM_OLDEOLDATA = 32;
+		private const ushort _SPF_EEPROM_EVU_FUNCTION_FLAGS = 765;
 		/// <summary>
 		/// Reads the single flag byte at EEPROM address 765 and casts it to the flags enum, keeping
 		/// all eight bits whether the enum names them or not.
@@ -32,7 +29,7 @@ namespace LANRONIX.Device.Swr1
 		{
 			Spf spf = ContainerProvider.Get().Resolve<Spf>();
 			Inverter inverter = ContainerProvider.Get().Resolve<Inverter>();
-			return inverter.Transaction.WithRetry<Ia4EvuFunctionFlags>(SpfController.Strg, () => (Ia4EvuFunctionFlags)spf.ReadMemory<byte>(SpfMemoryPage.Eeprom, 765));
+			return inverter.Transaction.WithRetry(SpfController.Strg, () => (Ia4EvuFunctionFlags)spf.ReadMemory<byte>(SpfMemoryPage.Eeprom, _SPF_EEPROM_EVU_FUNCTION_FLAGS));
 		}
 
 		private void WriteEvuFunctionFlags(Ia4EvuFunctionFlags flags)
@@ -41,7 +38,7 @@ namespace LANRONIX.Device.Swr1
 			Inverter inverter = ContainerProvider.Get().Resolve<Inverter>();
 			inverter.Transaction.WithRetry(SpfController.Strg, delegate
 			{
-				spf.WriteMemory(SpfMemoryPage.Eeprom, 765, (byte)flags);
+				spf.WriteMemory(SpfMemoryPage.Eeprom, _SPF_EEPROM_EVU_FUNCTION_FLAGS, (byte)flags);
 			});
 		}
 
@@ -53,11 +50,11 @@ namespace LANRONIX.Device.Swr1
 		{
 			Spf spf = ContainerProvider.Get().Resolve<Spf>();
 			Inverter inverter = ContainerProvider.Get().Resolve<Inverter>();
-			return inverter.Transaction.WithRetry<ushort>(SpfController.Strg, delegate
+			return inverter.Transaction.WithRetry(SpfController.Strg, delegate
 			{
 				try
 				{
-					return spf.ReadTable<ushort>(7, (byte)1);
+					return spf.ReadTable<ushort>(_SPF_TABLE_VERSIONS, (byte)1);
 				}
 				catch (SpfDllException ex)
 				{
@@ -83,13 +80,13 @@ namespace LANRONIX.Device.Swr1
 			{
 				try
 				{
-					return spf.ReadTable<EolData>(2, (byte)1).GetArticleNo();
+					return spf.ReadTable<EolData>(_SPF_TABLE_EOLDATA, (byte)1).GetArticleNo();
 				}
 				catch (SpfDllException ex)
 				{
 					if (ex.ResultCode == SpfResultCode.SpfInvalidRequest || ex.ResultCode == SpfResultCode.SpfMsgCannotBeProcessed)
 					{
-						return spf.ReadMemory<OldEolData>(SpfMemoryPage.Eeprom, 32).GetArticleNo();
+						return spf.ReadMemory<OldEolData>(SpfMemoryPage.Eeprom, _SPF_EEPROM_OLDEOLDATA).GetArticleNo();
 					}
 					throw;
 				}
@@ -107,13 +104,13 @@ namespace LANRONIX.Device.Swr1
 			{
 				try
 				{
-					return spf.ReadTable<EolData>(2, (byte)1).GetSerialNo();
+					return spf.ReadTable<EolData>(_SPF_TABLE_EOLDATA, (byte)1).GetSerialNo();
 				}
 				catch (SpfDllException ex)
 				{
 					if (ex.ResultCode == SpfResultCode.SpfInvalidRequest || ex.ResultCode == SpfResultCode.SpfMsgCannotBeProcessed)
 					{
-						return spf.ReadMemory<OldEolData>(SpfMemoryPage.Eeprom, 32).GetSerialNo();
+						return spf.ReadMemory<OldEolData>(SpfMemoryPage.Eeprom, _SPF_EEPROM_OLDEOLDATA).GetSerialNo();
 					}
 					throw;
 				}
@@ -127,16 +124,16 @@ namespace LANRONIX.Device.Swr1
 		/// </summary>
 		public virtual void EnablePf(bool enable = true)
 		{
-			Ia4EvuFunctionFlags ia4EvuFunctionFlags = ReadEvuFunctionFlags();
+			Ia4EvuFunctionFlags flags = ReadEvuFunctionFlags();
 			if (enable)
 			{
-				ia4EvuFunctionFlags = (Ia4EvuFunctionFlags)((byte)ia4EvuFunctionFlags | 1);
+				flags |= Ia4EvuFunctionFlags.MvPf;
 			}
 			else
 			{
-				ia4EvuFunctionFlags = (Ia4EvuFunctionFlags)((byte)ia4EvuFunctionFlags & 0xFE);
+				flags &= ~Ia4EvuFunctionFlags.MvPf;
 			}
-			WriteEvuFunctionFlags(ia4EvuFunctionFlags);
+			WriteEvuFunctionFlags(flags);
 		}
 
 		public virtual bool IsPfEnabled()
@@ -152,45 +149,45 @@ namespace LANRONIX.Device.Swr1
 			{
 				try
 				{
-					ushort num = spf.ReadTable<ushort>(7, (byte)4);
+					ushort powerId = spf.ReadTable<ushort>(_SPF_TABLE_VERSIONS, (byte)4);
 					// Zero and 0xFFFF are treated as an unset power ID, so the article number
 					// decides instead. An article number that is in neither list falls through,
 					// and the raw 0 or 65535 is returned.
-					if (num == 0 || num == ushort.MaxValue)
+					if (powerId == 0 || powerId == ushort.MaxValue)
 					{
 						// ReadArticleNo runs its own WithRetry inside this delegate.
 						uint articleNo = ReadArticleNo();
 						switch (articleNo)
 						{
-						case 268464742u:
-						case 268464743u:
-						case 268464744u:
-						case 268464745u:
-						case 268530256u:
-						case 268530257u:
-						case 268533907u:
-						case 268533908u:
-						case 268568329u:
-						case 268568336u:
-						case 268568873u:
-						case 268568880u:
+						case 0x10007266u:
+						case 0x10007267u:
+						case 0x10007268u:
+						case 0x10007269u:
+						case 0x10017250u:
+						case 0x10017251u:
+						case 0x10018093u:
+						case 0x10018094u:
+						case 0x10020709u:
+						case 0x10020710u:
+						case 0x10020929u:
+						case 0x10020930u:
 							return 10100;
-						case 268462337u:
-						case 268462339u:
-						case 268462353u:
-						case 268462355u:
-						case 268530258u:
-						case 268530259u:
-						case 268533909u:
-						case 268533910u:
-						case 268568337u:
-						case 268568338u:
-						case 268568881u:
-						case 268568882u:
+						case 0x10006901u:
+						case 0x10006903u:
+						case 0x10006911u:
+						case 0x10006913u:
+						case 0x10017252u:
+						case 0x10017253u:
+						case 0x10018095u:
+						case 0x10018096u:
+						case 0x10020711u:
+						case 0x10020712u:
+						case 0x10020931u:
+						case 0x10020932u:
 							return 8300;
 						}
 					}
-					return num;
+					return powerId;
 				}
 				catch (SpfDllException ex)
 				{
@@ -206,7 +203,7 @@ namespace LANRONIX.Device.Swr1
 		/// <summary>
 		/// Sends a four-byte command-3 message whose last byte is 1, while Disconnect sends the
 		/// same message with 0. Success means the first reply byte is 1, and an empty reply makes
-		/// array[0] throw IndexOutOfRangeException.
+		/// reply[0] throw IndexOutOfRangeException.
 		/// </summary>
 		public virtual bool Connect()
 		{
@@ -216,14 +213,14 @@ namespace LANRONIX.Device.Swr1
 			{
 				SpfMsg spfMsg = new SpfMsg(4);
 				spfMsg.Command = 3;
-				spfMsg[0] = 75;
+				spfMsg[0] = _SPF_TABLE_CONTROLS;
 				spfMsg[1] = 187;
 				spfMsg[2] = 2;
 				spfMsg[3] = 1;
-				spf.TransmitMessage(spfMsg, out SpfMsg pReply);
-				byte[] array = new byte[pReply.Length];
-				pReply.CopyTo(array, 0);
-				return array[0] == 1;
+				spf.TransmitMessage(spfMsg, out SpfMsg replyMsg);
+				byte[] reply = new byte[replyMsg.Length];
+				replyMsg.CopyTo(reply, 0);
+				return reply[0] == 1;
 			});
 		}
 
@@ -235,14 +232,14 @@ namespace LANRONIX.Device.Swr1
 			{
 				SpfMsg spfMsg = new SpfMsg(4);
 				spfMsg.Command = 3;
-				spfMsg[0] = 75;
+				spfMsg[0] = _SPF_TABLE_CONTROLS;
 				spfMsg[1] = 187;
 				spfMsg[2] = 2;
 				spfMsg[3] = 0;
-				spf.TransmitMessage(spfMsg, out SpfMsg pReply);
-				byte[] array = new byte[pReply.Length];
-				pReply.CopyTo(array, 0);
-				return array[0] == 1;
+				spf.TransmitMessage(spfMsg, out SpfMsg replyMsg);
+				byte[] reply = new byte[replyMsg.Length];
+				replyMsg.CopyTo(reply, 0);
+				return reply[0] == 1;
 			});
 		}
 
@@ -262,10 +259,10 @@ namespace LANRONIX.Device.Swr1
 				spfMsg[1] = 1;
 				spfMsg[2] = 0;
 				spfMsg[3] = 0;
-				spf.TransmitMessage(spfMsg, out SpfMsg pReply);
-				byte[] array = new byte[pReply.Length];
-				pReply.CopyTo(array, 0);
-				return array[0] == 4 && array[1] == 1;
+				spf.TransmitMessage(spfMsg, out SpfMsg replyMsg);
+				byte[] reply = new byte[replyMsg.Length];
+				replyMsg.CopyTo(reply, 0);
+				return reply[0] == 4 && reply[1] == 1;
 			});
 		}
 	}
