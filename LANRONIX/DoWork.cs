@@ -6,6 +6,7 @@ using LANRONIX.Device;
 using LANRONIX.Device.Swr1;
 using LANRONIX.Tools;
 using LANRONIX.Wizard;
+using Evravan.Industrie.LightCore;
 
 namespace LANRONIX
 {
@@ -20,16 +21,16 @@ namespace LANRONIX
     /// <param name="eepromNew"></param>
     public bool Parameterize(AvrEepromX eepromNew)
     {
-      var inverter = Evravan.Industrie.LightCore.ContainerProvider.Get().Resolve<Inverter>();
-      var mmi = Evravan.Industrie.LightCore.ContainerProvider.Get().Resolve<Mmi>();
-      var avr = Evravan.Industrie.LightCore.ContainerProvider.Get().Resolve<Avr>();
-      var ia4 = Evravan.Industrie.LightCore.ContainerProvider.Get().Resolve<Ia4>();
+      var inverter = ContainerProvider.Get().Resolve<Inverter>();
+      var mmi = ContainerProvider.Get().Resolve<Mmi>();
+      var avr = ContainerProvider.Get().Resolve<Avr>();
+      var ia4 = ContainerProvider.Get().Resolve<Ia4>();
 
-      var logic = Evravan.Industrie.LightCore.ContainerProvider.Get().Resolve<WizardLogic>();
+      var logic = ContainerProvider.Get().Resolve<WizardLogic>();
 
       // Don't use spf component base automatic offline mode to prevent the inverter from starting
       // after we have recovered last eeprom after a failed parameterisation.
-      using (var spfAutoOffline = new SpfAutoOffline(Evravan.Industrie.LightCore.ContainerProvider.Get().Resolve<JalleRel.IO.Spf.Spf>()))
+      using (var spfAutoOffline = new SpfAutoOffline(ContainerProvider.Get().Resolve<Spf>()))
       using (var working = new WorkingHelper())
       {
         // Step 1 == Make backup of old parameterization, but not if we have recovered some parameterization

@@ -7,6 +7,7 @@
 using LANRONIX.Device;
 using LANRONIX.Device.Swr1;
 using LANRONIX.UI.Panels;
+using Evravan.Industrie.LightCore;
 
 namespace LANRONIX.Wizard.Steps
 {
@@ -89,7 +90,7 @@ namespace LANRONIX.Wizard.Steps
             {
                 // The path is read from the Settings singleton on each access, not from the wizard
                 // data, so a changed setting is seen at once.
-                var settings = Evravan.Industrie.LightCore.ContainerProvider.Get().Resolve<Settings>();
+                var settings = ContainerProvider.Get().Resolve<Settings>();
                 return settings.ProtocolPath;
             }
         }

@@ -254,12 +254,12 @@ namespace LANRONIX.Wizard.Steps
         public override bool Validate()
         {
             // Inverter and Mmi
-            Evravan.Industrie.LightCore.ContainerProvider.Get().Resolve<Inverter>();
-            Evravan.Industrie.LightCore.ContainerProvider.Get().Resolve<Mmi>();
+            ContainerProvider.Get().Resolve<Inverter>();
+            ContainerProvider.Get().Resolve<Mmi>();
 
             // The using block spans every path of the method, so the wrapper is disposed on the
             // early returns after a declined confirmation and after a caught exception.
-            using (SpfAutoOffline communicate = new SpfAutoOffline(Evravan.Industrie.LightCore.ContainerProvider.Get().Resolve<JalleRel.IO.Spf.Spf>()))
+            using (SpfAutoOffline communicate = new SpfAutoOffline(ContainerProvider.Get().Resolve<Spf>()))
             {
                 try
                 {
@@ -284,11 +284,11 @@ namespace LANRONIX.Wizard.Steps
                             helper.SetWorkingInfo(Localization.TaskStepWritingConfiguration);
                             helper.SetWorkingProgress(0);
 
-                            DoWork doWork = Evravan.Industrie.LightCore.ContainerProvider.Get().Resolve<DoWork>();
+                            DoWork doWork = ContainerProvider.Get().Resolve<DoWork>();
 
                             // The limits are set on the object returned by Clone, not on the
                             // EEPROM object held in the wizard data.
-                            AvrEepromX newEeprom = (LANRONIX.Device.Swr1.AvrEepromX)WizardLogic.Data.AvrEepromCurrent.Clone();
+                            AvrEepromX newEeprom = (AvrEepromX)WizardLogic.Data.AvrEepromCurrent.Clone();
                             newEeprom.FrequencyLower = 47.5f;
                             // NewFrequency is a decimal and the EEPROM field is a float, hence the
                             // cast. The same computed value is stored in the wizard data once the
@@ -302,7 +302,7 @@ namespace LANRONIX.Wizard.Steps
                         // Runs only after Parameterize has returned and the working helper has
                         // been disposed, so an exception during the write leaves the previous
                         // value in place.
-                        WizardLogic.Data.NewFrequency = (decimal)NewFrequency;
+                        WizardLogic.Data.NewFrequency = NewFrequency;
                     }
                     else if (Solution == UpdateSolution.L2CurveBdewNs)
                     {
@@ -320,21 +320,21 @@ namespace LANRONIX.Wizard.Steps
                             helper.SetWorkingInfo(Localization.TaskStepWritingConfiguration);
                             helper.SetWorkingProgress(0);                           
 
-                            var ia4 = Evravan.Industrie.LightCore.ContainerProvider.Get().Resolve<Ia4>();
+                            var ia4 = ContainerProvider.Get().Resolve<Ia4>();
                             // PF is enabled on the IA4 before the EEPROM is written, so if this
                             // call throws, Parameterize is never reached.
                             ia4.EnablePf(true);
 
-                            DoWork doWork = Evravan.Industrie.LightCore.ContainerProvider.Get().Resolve<DoWork>();
+                            DoWork doWork = ContainerProvider.Get().Resolve<DoWork>();
 
-                            AvrEepromX NewEeprom = (LANRONIX.Device.Swr1.AvrEepromX)WizardLogic.Data.AvrEepromCurrent.Clone();
-                            NewEeprom.FrequencyLower = 47.5f;
+                            AvrEepromX newEeprom = (AvrEepromX)WizardLogic.Data.AvrEepromCurrent.Clone();
+                            newEeprom.FrequencyLower = 47.5f;
                             // This path uses a fixed upper limit of 51.5 instead of NewFrequency
                             // and records no new frequency in the wizard data.
-                            NewEeprom.FrequencyUpper = 51.5f;
-                            NewEeprom.RestartTime = 30;
+                            newEeprom.FrequencyUpper = 51.5f;
+                            newEeprom.RestartTime = 30;
 
-                            doWork.Parameterize(NewEeprom);
+                            doWork.Parameterize(newEeprom);
                         }
                     }
                     else if (Solution == UpdateSolution.L6Bdew2008Ms)
@@ -357,17 +357,17 @@ namespace LANRONIX.Wizard.Steps
                                 helper.SetWorkingInfo(Localization.TaskStepWritingConfiguration);
                                 helper.SetWorkingProgress(0);
 
-                                var ia4 = Evravan.Industrie.LightCore.ContainerProvider.Get().Resolve<Ia4>();
+                                var ia4 = ContainerProvider.Get().Resolve<Ia4>();
                                 ia4.EnablePf(true);
 
-                                DoWork doWork = Evravan.Industrie.LightCore.ContainerProvider.Get().Resolve<DoWork>();
+                                DoWork doWork = ContainerProvider.Get().Resolve<DoWork>();
 
-                                AvrEepromX NewEeprom = (LANRONIX.Device.Swr1.AvrEepromX)WizardLogic.Data.AvrEepromCurrent.Clone();
-                                NewEeprom.FrequencyLower = 47.5f;
-                                NewEeprom.FrequencyUpper = 51.5f;
-                                NewEeprom.RestartTime = 30;
+                                AvrEepromX newEeprom = (AvrEepromX)WizardLogic.Data.AvrEepromCurrent.Clone();
+                                newEeprom.FrequencyLower = 47.5f;
+                                newEeprom.FrequencyUpper = 51.5f;
+                                newEeprom.RestartTime = 30;
 
-                                doWork.Parameterize(NewEeprom);
+                                doWork.Parameterize(newEeprom);
                             }
                         }
                     }
