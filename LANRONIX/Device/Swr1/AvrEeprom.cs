@@ -249,7 +249,7 @@ namespace LANRONIX.Device.Swr1
 
             // A zero period has no frequency, so NaN is returned instead of infinity.
             if (eeprom.ParamPeriodicTimeMax > 0)
-                value = 1 / (float)((float)eeprom.ParamPeriodicTimeMax / 2000000);
+                value = 1 / ((float)eeprom.ParamPeriodicTimeMax / 2000000);
 
             return value;
         }
@@ -259,7 +259,7 @@ namespace LANRONIX.Device.Swr1
             float value = float.NaN;
 
             if (eeprom.ParamPeriodicTimeMin > 0)
-                value = 1 / (float)((float)eeprom.ParamPeriodicTimeMin / 2000000);
+                value = 1 / ((float)eeprom.ParamPeriodicTimeMin / 2000000);
 
             return value;
         }

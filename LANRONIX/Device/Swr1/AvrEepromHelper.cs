@@ -37,15 +37,15 @@ namespace LANRONIX.Device.Swr1
                         }
                         else if (i == 15)
                         {
-                            var tmp = spf.ReadMemory(SpfMemoryPage.Eeprom, (UInt16)(480), 31);
+                            var tmp = spf.ReadMemory(SpfMemoryPage.Eeprom, 480, 31);
                             tmp.CopyTo(eeprom, (i * 32));
                         }
                         else if (i == 16)
                         {
                             try
                             {
-                                var tmp = spf.ReadMemory(SpfMemoryPage.Eeprom, (UInt16)(511), 1);
-                                tmp.CopyTo(eeprom, (511));
+                                var tmp = spf.ReadMemory(SpfMemoryPage.Eeprom, 511, 1);
+                                tmp.CopyTo(eeprom, 511);
                             }
                             catch (SpfDllException ex)
                             {
@@ -53,7 +53,7 @@ namespace LANRONIX.Device.Swr1
                                 // failing the read.
                                 if (ex.ResultCode == SpfResultCode.SpfAddressNotAccessible)
                                 {
-                                    eeprom[511] = (byte)0;
+                                    eeprom[511] = 0;
                                 }
                                 else
                                 {
@@ -96,7 +96,7 @@ namespace LANRONIX.Device.Swr1
                 }
             }
 
-            return new AvrEeprom3((byte[])eeprom);
+            return new AvrEeprom3(eeprom);
         }
 
         public AvrEeprom4 ReadEeprom4()
@@ -146,7 +146,7 @@ namespace LANRONIX.Device.Swr1
 
                 }
             }
-            return new AvrEeprom4((byte[])eeprom);
+            return new AvrEeprom4(eeprom);
         }
 
         public UInt16 ReadCapFlags4()
@@ -211,7 +211,7 @@ namespace LANRONIX.Device.Swr1
             }
             // The EOL data is read by a separate request after the memory image, not as part of
             // these blocks.
-            return new AvrEeprom402((byte[])eeprom, avr.ReadEolData());
+            return new AvrEeprom402(eeprom, avr.ReadEolData());
         }
 
         public AvrEeprom408 ReadEeprom408()
@@ -263,7 +263,7 @@ namespace LANRONIX.Device.Swr1
 
                 }
             }
-            return new AvrEeprom408((byte[])eeprom, avr.ReadEolData());
+            return new AvrEeprom408(eeprom, avr.ReadEolData());
         }
 
         public AvrEeprom414 ReadEeprom414()
@@ -314,7 +314,7 @@ namespace LANRONIX.Device.Swr1
 
                 }
             }
-            return new AvrEeprom414((byte[])eeprom, avr.ReadEolData());
+            return new AvrEeprom414(eeprom, avr.ReadEolData());
         }
 
         #endregion
