@@ -242,8 +242,8 @@ namespace LANRONIX.Tests
         {
             var logic = (WizardLogic)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(WizardLogic));
             typeof(WizardLogic).GetField("_steps", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(logic, Enumerable.Repeat<WizardLogicStep>(null, 6).ToList());
-            typeof(WizardLogic).GetField("_nextStep", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(logic, 1);
-            var cursor = typeof(WizardLogic).GetField("_nextStep", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            typeof(WizardLogic).GetField("_currentStepNumber", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(logic, 1);
+            var cursor = typeof(WizardLogic).GetField("_currentStepNumber", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
             for (int i = 2; i <= 6; i++)
             {
                 Assert.True(logic.GotoNext());

@@ -139,7 +139,7 @@ namespace LANRONIX.Wizard
 		/// One-based: 1 is the disclaimer step and 6 is the last step, and CurrentStep subtracts
 		/// one to index the list.
 		/// </summary>
-		int _nextStep = 1;
+		int _currentStepNumber = 1;
 
 		#endregion
 
@@ -184,7 +184,7 @@ namespace LANRONIX.Wizard
 
 		public WizardLogicStep CurrentStep
 		{
-			get { return _steps[_nextStep - 1]; }
+			get { return _steps[_currentStepNumber - 1]; }
 		}
 
 		[System.Diagnostics.Contracts.ContractInvariantMethod]
@@ -194,21 +194,21 @@ namespace LANRONIX.Wizard
 		}
 
 		/// <summary>
-		/// There is no lower bound. Calling this on the first step makes _nextStep 0, and
+		/// There is no lower bound. Calling this on the first step makes _currentStepNumber 0, and
 		/// CurrentStep then throws, so callers must not go back from step 1.
 		/// </summary>
 		public void GotoPrevious()
 		{
-			_nextStep--;
+			_currentStepNumber--;
 		}
 
 		public bool GotoNext()
 		{
 			// For example, with six steps, 5 moves to 6 and returns true, while at 6 the cursor
 			// stays and the method returns false.
-			if (_nextStep < _steps.Count)
+			if (_currentStepNumber < _steps.Count)
 			{
-				_nextStep++;
+				_currentStepNumber++;
 				return true;
 			}
 			return false;
@@ -217,7 +217,7 @@ namespace LANRONIX.Wizard
 		public void GotoLast()
 		{
 			// Points CurrentStep at LastStep and skips any steps in between.
-			_nextStep = _steps.Count;
+			_currentStepNumber = _steps.Count;
 		}
 
 		public void Restart()
@@ -236,7 +236,7 @@ namespace LANRONIX.Wizard
 					};
 					Recovery = false;
 
-					_nextStep = 1;
+					_currentStepNumber = 1;
 					Data.Reset();
 				};
 
