@@ -411,9 +411,9 @@ namespace LANRONIX.Device.Swr1
 
         public override bool CheckEeprom()
         {
-            // Only the two marker values 0x55 and 119 in the EOL data count as a valid device;
+            // Only the two marker values 0x55 and 0x77 in the EOL data count as a valid device;
             // otherwise the checksum is not checked.
-            if (eol.Ok != 0x55 && eol.Ok != 119)
+            if (eol.Ok != 0x55 && eol.Ok != 0x77)
                 return false;
 
             return eeprom.ParamChecksum == CalculateChecksum();

@@ -43,7 +43,7 @@ namespace LANRONIX.UI.Panels
         /// <summary>
         /// Creates a new Instance of the ProtocolPanel
         /// </summary>
-        /// <param name="step">Backend <see cref="WizardStep"/></param>
+        /// <param name="step">Backend <see cref="ProtocolStep"/></param>
         public ProtocolPanel(ProtocolStep step)
         {
             InitializeComponent();
@@ -108,21 +108,21 @@ namespace LANRONIX.UI.Panels
 
             // Invariant culture keeps the pattern independent of the user's locale. The serial
             // number follows the cleaned name.
-            string suggestetFilename = String.Format(CultureInfo.InvariantCulture,
+            string suggestedFileName = String.Format(CultureInfo.InvariantCulture,
                                                      "Nachrüstung_50,2Hz_{0}_{1}.pdf", name, _step.SerialNo);
 
             // On a clash, a counter suffix is tried from 1 upward until a free name turns up. With
             // ..._name_serial.pdf and ..._name_serial_1.pdf present, the suggestion becomes
             // ..._name_serial_2.pdf.
-            if (File.Exists(Path.Combine(_step.ProtocolPath, suggestetFilename)))
+            if (File.Exists(Path.Combine(_step.ProtocolPath, suggestedFileName)))
             {
                 int counter = 1;
                 while (true)
                 {
-                    suggestetFilename =
+                    suggestedFileName =
                         String.Format(CultureInfo.InvariantCulture, "Nachrüstung_50,2Hz_{0}_{1}_{2}.pdf", name, _step.SerialNo,
                                       counter);
-                    if (!File.Exists(Path.Combine(_step.ProtocolPath, suggestetFilename)))
+                    if (!File.Exists(Path.Combine(_step.ProtocolPath, suggestedFileName)))
                         break;
                     counter++;
                 }
@@ -134,7 +134,7 @@ namespace LANRONIX.UI.Panels
             // which FilterIndex 1 selects.
             saveFileDialog.Filter = Localization.ProtocolPanelSaveAsFilter + "|*.pdf";
             saveFileDialog.FilterIndex = 1;
-            saveFileDialog.FileName = suggestetFilename;
+            saveFileDialog.FileName = suggestedFileName;
             saveFileDialog.InitialDirectory = _step.ProtocolPath;
 
             // Cancelling writes nothing and does not mark the step.
@@ -155,17 +155,17 @@ namespace LANRONIX.UI.Panels
         private UpdateReportData GetUpdateReportData()
         {
             // Each call builds a fresh object, so the date is the moment the report is generated.
-            UpdateReportData uReportData = new UpdateReportData();
+            UpdateReportData reportData = new UpdateReportData();
 
-            uReportData.UtilityAddress = _step.AddressUtility.ToString();
-            uReportData.FitterAddress = _step.AddressFitter.ToString();
-            uReportData.StationAddress = _step.AddressStation.ToString();
+            reportData.UtilityAddress = _step.AddressUtility.ToString();
+            reportData.FitterAddress = _step.AddressFitter.ToString();
+            reportData.StationAddress = _step.AddressStation.ToString();
             // Short date in the current culture.
-            uReportData.Date = DateTime.Now.ToShortDateString();
+            reportData.Date = DateTime.Now.ToShortDateString();
             // The argument order differs from the placeholder order. The result is the product
             // name, then the article-number label with the article text, then the serial-number
             // label with the serial, one per line.
-            uReportData.InverterInfo = String.Format(System.Globalization.CultureInfo.CurrentCulture, "{0}\n{3} {1}\n{4} {2}", new object[] { Const.GetProductName(_step.ArticleNo), Const.GetArticleNoText(_step.ArticleNo), _step.SerialNo, Localization.ProtocolPanelArticleNo, Localization.ProtocolPanelSerialNo });
+            reportData.InverterInfo = String.Format(CultureInfo.CurrentCulture, "{0}\n{3} {1}\n{4} {2}", Const.GetProductName(_step.ArticleNo), Const.GetArticleNoText(_step.ArticleNo), _step.SerialNo, Localization.ProtocolPanelArticleNo, Localization.ProtocolPanelSerialNo);
             
             DescriptionEnumConverter c = new DescriptionEnumConverter(typeof(UpdateSolution));
 
@@ -175,45 +175,45 @@ namespace LANRONIX.UI.Panels
             switch (_step.Solution)
             {
                 case UpdateSolution.L1Vde4105Ns:
-                    uReportData.Solution = string.Format(Localization.UpdateSolutionLabelL1, c.ConvertToString(_step.Solution));
-                    uReportData.Solution2 = Localization.UpdateSolutionTextL1;
+                    reportData.Solution = string.Format(Localization.UpdateSolutionLabelL1, c.ConvertToString(_step.Solution));
+                    reportData.Solution2 = Localization.UpdateSolutionTextL1;
                     break;
                 case UpdateSolution.L2CurveBdewNs:
-                    uReportData.Solution = string.Format(Localization.UpdateSolutionLabelL2, c.ConvertToString(_step.Solution));
-                    uReportData.Solution2 = Localization.UpdateSolutionTextL2;
+                    reportData.Solution = string.Format(Localization.UpdateSolutionLabelL2, c.ConvertToString(_step.Solution));
+                    reportData.Solution2 = Localization.UpdateSolutionTextL2;
                     break;
                 case UpdateSolution.L3bNewF005Ns:
-                    uReportData.Solution = string.Format(Localization.UpdateSolutionLabelL3b, c.ConvertToString(_step.Solution));
-                    uReportData.Solution += "\r\n";
-                    uReportData.Solution += string.Format(Localization.UpdateSolutionNewF, _step.NewFrequency);
-                    uReportData.Solution2 = Localization.UpdateSolutionTextL3b;
+                    reportData.Solution = string.Format(Localization.UpdateSolutionLabelL3b, c.ConvertToString(_step.Solution));
+                    reportData.Solution += "\r\n";
+                    reportData.Solution += string.Format(Localization.UpdateSolutionNewF, _step.NewFrequency);
+                    reportData.Solution2 = Localization.UpdateSolutionTextL3b;
                     break;
                 case UpdateSolution.L4NoUpdateNs:
-                    uReportData.Solution = string.Format(Localization.UpdateSolutionLabelL4, c.ConvertToString(_step.Solution));
-                    uReportData.Solution2 = Localization.UpdateSolutionTextL4;
+                    reportData.Solution = string.Format(Localization.UpdateSolutionLabelL4, c.ConvertToString(_step.Solution));
+                    reportData.Solution2 = Localization.UpdateSolutionTextL4;
                     break;
                 case UpdateSolution.L5InterimSolutionNs:
-                    uReportData.Solution = string.Format(Localization.UpdateSolutionLabelL5, c.ConvertToString(_step.Solution));
-                    uReportData.Solution2 = Localization.UpdateSolutionTextL5;
+                    reportData.Solution = string.Format(Localization.UpdateSolutionLabelL5, c.ConvertToString(_step.Solution));
+                    reportData.Solution2 = Localization.UpdateSolutionTextL5;
                     break;
                 case UpdateSolution.L6Bdew2008Ms:
-                    uReportData.Solution = string.Format(Localization.UpdateSolutionLabelL6, c.ConvertToString(_step.Solution));
-                    uReportData.Solution2 = Localization.UpdateSolutionTextL6;
+                    reportData.Solution = string.Format(Localization.UpdateSolutionLabelL6, c.ConvertToString(_step.Solution));
+                    reportData.Solution2 = Localization.UpdateSolutionTextL6;
                     break;
                 case UpdateSolution.L7bNewF005MS:
-                    uReportData.Solution = string.Format(Localization.UpdateSolutionLabelL7b, c.ConvertToString(_step.Solution));
-                    uReportData.Solution += "\r\n";
-                    uReportData.Solution += string.Format(Localization.UpdateSolutionNewF, _step.NewFrequency);
-                    uReportData.Solution2 = Localization.UpdateSolutionTextL7b;
+                    reportData.Solution = string.Format(Localization.UpdateSolutionLabelL7b, c.ConvertToString(_step.Solution));
+                    reportData.Solution += "\r\n";
+                    reportData.Solution += string.Format(Localization.UpdateSolutionNewF, _step.NewFrequency);
+                    reportData.Solution2 = Localization.UpdateSolutionTextL7b;
                     break;
                 case UpdateSolution.L8NoUpdateMs:
-                    uReportData.Solution = string.Format(Localization.UpdateSolutionLabelL8, c.ConvertToString(_step.Solution));
-                    uReportData.Solution2 = Localization.UpdateSolutionTextL8;
+                    reportData.Solution = string.Format(Localization.UpdateSolutionLabelL8, c.ConvertToString(_step.Solution));
+                    reportData.Solution2 = Localization.UpdateSolutionTextL8;
                     break;
 
             }
 
-            return uReportData;
+            return reportData;
         }
 
         /// <summary>

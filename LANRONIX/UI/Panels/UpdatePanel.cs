@@ -36,7 +36,7 @@ namespace LANRONIX.UI.Panels
         /// <summary>
         /// Creates a new Instance of the UpdatePanel
         /// </summary>
-        /// <param name="step">Backend <see cref="WizardStep"/></param>
+        /// <param name="step">Backend <see cref="UpdateStep"/></param>
         public UpdatePanel(UpdateStep step)
         {
             InitializeComponent();
