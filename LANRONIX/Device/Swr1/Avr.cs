@@ -79,18 +79,18 @@ namespace LANRONIX.Device.Swr1
             {
                 throw new ArgumentNullException("path");
             }
-            var b = new BinaryFormatter
+            var formatter = new BinaryFormatter
             {
                 AssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple,
                 Binder = new AvrEepromDeserializationBinder()
             };
             using (var fs = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read))
 			{
-                object or = b.Deserialize(fs);
-				if ( or is AvrEeprom ) {	//Umwandeln
-					return AvrEeprom3.FromOldAvrEeprom ( (AvrEeprom)or );
+                object eeprom = formatter.Deserialize(fs);
+				if ( eeprom is AvrEeprom ) {	//Umwandeln
+					return AvrEeprom3.FromOldAvrEeprom ( (AvrEeprom)eeprom );
 				}
-				return (AvrEepromX)or;
+				return (AvrEepromX)eeprom;
 			}
 		}
 

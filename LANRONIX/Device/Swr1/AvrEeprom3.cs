@@ -531,10 +531,10 @@ namespace LANRONIX.Device.Swr1
         protected virtual ushort CalculateChecksum()
         {
             Byte[] bytes = this.ToByteArray();
-            UInt16 toBeInTheEeprom = 0;
+            UInt16 checksum = 0;
             for (Int32 i = 0x62; i <= 0xDF; i++)
-                toBeInTheEeprom += bytes[i];
-            return toBeInTheEeprom;
+                checksum += bytes[i];
+            return checksum;
         }
 
         #endregion

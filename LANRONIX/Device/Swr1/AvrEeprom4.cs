@@ -637,13 +637,13 @@ namespace LANRONIX.Device.Swr1
 		/// <param name="ee">backup eeprom</param>
 		public override void RecoverEeprom(AvrEepromX ee)
 		{
-			AvrEeprom4 bi = ee as AvrEeprom4;
+			AvrEeprom4 backup = ee as AvrEeprom4;
 
-			if (bi == null)
+			if (backup == null)
 				return;
 
 			byte[] bytesActual = this.ToByteArray();
-			byte[] bytesBackup = bi.ToByteArray();
+			byte[] bytesBackup = backup.ToByteArray();
 
 			// Only the parameter block 0x60..0x9F is taken from the backup, its checksum word
 			// included. The backup's checksum therefore stays in step with the copied parameters.
@@ -656,7 +656,7 @@ namespace LANRONIX.Device.Swr1
 			eeprom = SpfTools.ConvertByteArrayToStruct<InternalEeprom>(bytesActual);
 			// SysReloadEnable at 0x42 lies outside the checksummed range, so it can be copied
 			// without recalculating the checksum.
-			eeprom.SysReloadEnable = bi.eeprom.SysReloadEnable;
+			eeprom.SysReloadEnable = backup.eeprom.SysReloadEnable;
 		}
 		#endregion
 	}

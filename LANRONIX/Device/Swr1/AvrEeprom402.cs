@@ -539,13 +539,13 @@ namespace LANRONIX.Device.Swr1
 		/// <param name="ee">backup eeprom</param>
 		public override void RecoverEeprom(AvrEepromX ee)
 		{
-			AvrEeprom402 bi = ee as AvrEeprom402;
+			AvrEeprom402 backup = ee as AvrEeprom402;
 
-			if (bi == null)
+			if (backup == null)
 				return;
 
 			byte[] bytesActual = this.ToByteArray();
-			byte[] bytesBackup = bi.ToByteArray();
+			byte[] bytesBackup = backup.ToByteArray();
 
 			// Only the parameter block, checksum included, comes from the backup. SysReloadEnable
 			// is outside the checksum range and is copied directly afterwards.
@@ -555,7 +555,7 @@ namespace LANRONIX.Device.Swr1
 			}
 
 			eeprom = SpfTools.ConvertByteArrayToStruct<InternalEeprom>(bytesActual);
-			eeprom.SysReloadEnable = bi.eeprom.SysReloadEnable;
+			eeprom.SysReloadEnable = backup.eeprom.SysReloadEnable;
 		}
 	}
 }

@@ -64,11 +64,11 @@ namespace LANRONIX.Device.Swr1
             if ( path == null ) {
                 throw new ArgumentNullException ( "path" );
             }
-            var b = new BinaryFormatter {
+            var formatter = new BinaryFormatter {
                 AssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple
             };
             using ( var fs = File.Open ( path, FileMode.Create ) ) {
-                b.Serialize ( fs, this );
+                formatter.Serialize ( fs, this );
             }
         }
 
