@@ -34,7 +34,7 @@ namespace LANRONIX.Device.Swr1
         }
         
         public AvrEeprom414 ( byte[] bytes, EolData eol )
-            : this((InternalEeprom)(JalleRel.IO.Spf.SpfTools.ConvertByteArrayToStruct<InternalEeprom> ( bytes )), eol)
+            : this(SpfTools.ConvertByteArrayToStruct<InternalEeprom> ( bytes ), eol)
         {
         }
 
@@ -472,7 +472,7 @@ namespace LANRONIX.Device.Swr1
 
         private byte[] ToByteArray()
         {
-            return JalleRel.IO.Spf.SpfTools.ConvertStructToByteArray(eeprom);
+            return SpfTools.ConvertStructToByteArray(eeprom);
         }
 
         public override bool Equals(AvrEepromX ee)
@@ -626,7 +626,7 @@ namespace LANRONIX.Device.Swr1
             {
                 block1[i] = block2[i];
             }
-            eeprom = (InternalEeprom)JalleRel.IO.Spf.SpfTools.ConvertByteArrayToStruct<InternalEeprom>(block1);
+            eeprom = SpfTools.ConvertByteArrayToStruct<InternalEeprom>(block1);
             eeprom.SysReloadEnable = avr.eeprom.SysReloadEnable;
         }
 	}
