@@ -16,7 +16,6 @@ using System.Globalization;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
-using LANRONIX;
 
 using LightCore;
 using LightCore.Lifecycle;
@@ -71,8 +70,7 @@ namespace LANRONIX
             UpdateReportLocalization.Culture = culture;
 
             // Initialize the container
-            ContainerBuilder builder;
-            builder = new ContainerBuilder();
+            var builder = new ContainerBuilder();
             // Every registration defaults to a singleton lifecycle, so one Settings, WizardLogic,
             // Inverter and so on is shared for the whole run.
             builder.DefaultControlledBy<SingletonLifecycle>();
@@ -189,8 +187,7 @@ namespace LANRONIX
                     stream.WriteLine(string.Format(CultureInfo.InvariantCulture,
                         "[{0:yyyy-MM-dd HH:mm:ss.fff}] {1}", DateTime.Now, ex.Message));
 
-                    stream.WriteLine (string.Format (CultureInfo.InvariantCulture,
-                        "{0}", ei.ToString ()));
+                    stream.WriteLine(ei.ToString());
 
                     stream.WriteLine("");
                     stream.Flush();
