@@ -299,7 +299,7 @@ namespace LANRONIX.Device.Swr1
         #endregion
 
 
-        #region IDeepCloneable<AvrEepromX> Members
+        #region ICloneable Members
 
         /// <summary>
         /// A struct field is copied by value, so the clone shares no state with this instance.
